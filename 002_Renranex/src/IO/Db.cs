@@ -16,9 +16,9 @@ public static class Db
     public static string dbFile => AppPaths.DbFile;
     public static object key => AppPaths.SyncLock;
 
-    public static LiteCollection<DbConfig> savedCfgCollection { get; set; } = null;
-    public static LiteCollection<DbDownload> savedDwnCollection { get; set; } = null;
-    public static LiteCollection<DbFavorite> savedFavCollection { get; set; } = null;
+    public static ILiteCollection<DbConfig> savedCfgCollection { get; set; } = null;
+    public static ILiteCollection<DbDownload> savedDwnCollection { get; set; } = null;
+    public static ILiteCollection<DbFavorite> savedFavCollection { get; set; } = null;
     public static LiteDatabase db { get; set; } = null;
 
     public static bool buildingCfgCollection { get; set; } = false;
@@ -84,6 +84,8 @@ public static class Db
             cfg.ftpUsername              = null;
             cfg.ftpPassword              = null;
             cfg.ftpMode                  = FtpDataConnectionType.AutoPassive;
+            cfg.maxItemsPerDownload      = 5;
+            cfg.homeUrl                  = "https://www.google.com/";
         }
 
         // The building flags are process-wide and never reset, so the defaults row is inserted at
@@ -128,10 +130,10 @@ public static class Db
 
     /// <summary>
     /// Copies every persisted field onto the stored row rather than inserting cfg. First() throws
-    /// when the collection is empty, so init must have seeded the defaults row. The id,
-    /// maxItemsPerDownload and homeUrl fields are not copied.
+    /// when the collection is empty, so init must have seeded the defaults row. The id is not
+    /// copied.
     /// </summary>
-    internal static void SaveConfig(DbConfig cfg, LiteCollection<DbConfig> savedCfgCollection)
+    internal static void SaveConfig(DbConfig cfg, ILiteCollection<DbConfig> savedCfgCollection)
     {
         var config = savedCfgCollection.Find(Query.All(0), 0, Int32.MaxValue).First();
 
@@ -158,6 +160,9 @@ public static class Db
         config.ftpPassword         = cfg.ftpPassword;
         config.ftpMode             = cfg.ftpMode;
 
+        config.maxItemsPerDownload = cfg.maxItemsPerDownload;
+        config.homeUrl             = cfg.homeUrl;
+
         var result = savedCfgCollection.Update(config);
     }
 
@@ -177,7 +182,7 @@ public static class Db
     public static void saveDownload(DbDownload dwn)
     {
         bool isUpdated;
-        if (savedDwnCollection.Exists(d => String.Equals(d.targetFile, dwn.targetFile)))
+        if (savedDwnCollection.Exists(d => d.targetFile == dwn.targetFile))
         {
             if (savedDwnCollection.Update(dwn))
             {
@@ -211,12 +216,12 @@ public static class Db
     public static void deleteDownload(string url)
     {
         // A stored row with a null url throws on Trim.
-        var download = savedDwnCollection.FindOne(d => String.Equals(d.url.Trim(), url.Trim()));
+        var download = savedDwnCollection.FindOne(d => d.url.Trim() == url.Trim());
 
         StoreResponse response;
         if (OrNotNull.isNotNull(download))
         {
-            if (savedDwnCollection.Delete(d => String.Equals(d.url.Trim(), url.Trim())) > 0)
+            if (savedDwnCollection.DeleteMany(d => d.url.Trim() == url.Trim()) > 0)
             {
                 Console.WriteLine("Database - Download DELETED: {0}", download.targetFile);
                 response = StoreResponse.Success;
@@ -239,12 +244,12 @@ public static class Db
     /// </summary>
     public static void deleteFavorite(string url)
     {
-        var favorite = savedFavCollection.FindOne(d => String.Equals(d.url.Trim(), url.Trim()));
+        var favorite = savedFavCollection.FindOne(d => d.url.Trim() == url.Trim());
 
         StoreResponse response;
         if (OrNotNull.isNotNull(favorite))
         {
-            if (savedFavCollection.Delete(d => String.Equals(d.url.Trim(), url.Trim())) > 0)
+            if (savedFavCollection.DeleteMany(d => d.url.Trim() == url.Trim()) > 0)
             {
                 Console.WriteLine("Database - Favorite DELETED: {0}", favorite.url);
                 response = StoreResponse.Success;
@@ -260,5 +265,22 @@ public static class Db
             Console.WriteLine("Database - Unable to DELETE favorite because it does not exist: {0}", url);
             response = StoreResponse.Fail;
         }
+    }
+
+    /// <summary>
+    /// A url that is already a favourite is not stored twice.
+    /// </summary>
+    public static void saveFave(string url)
+    {
+        if (!savedFavCollection.Exists(d => d.url == url))
+        {
+            savedFavCollection.Insert(new DbFavorite { url = url });
+            Console.WriteLine("Database - Favorite saved: {0}", url);
+        }
+    }
+
+    public static DbFavorite[] getFaves()
+    {
+        return savedFavCollection.FindAll().ToArray();
     }
 }

@@ -30,6 +30,18 @@ namespace Renranex.Lib
         internal System.Diagnostics.Stopwatch stopWatch;
 
         /// <summary>
+        /// A download of url that has not started, with no parts and an empty schedule.
+        /// </summary>
+        public DownloadInfo(string url)
+        {
+            this.url = url;
+            this.downStat = Renranex.IO.DownloadStatus.NotStarted;
+            this.stopWatch = new System.Diagnostics.Stopwatch();
+            this.targetFileParts = new List<IDownloadInfo>();
+            this.downloadSchedule = new DownloadSchedule();
+        }
+
+        /// <summary>
         /// Percent of expectedSize received, rounded to the nearest whole number with ties going to
         /// even. For example, 512 of 2048 bytes gives 25. It is not capped, so more bytes than
         /// expected give over 100.

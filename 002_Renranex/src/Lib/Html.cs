@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.NetworkInformation;
 using System.Threading;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -108,6 +109,45 @@ namespace Renranex.Lib
       // answers "none", is treated as unable to resume.
       bool canSupportRange = resp.Headers.AcceptRanges.Any(c => c.Contains("bytes"));
       return CreateHeadInfo(true, resp, canSupportRange, "");
+    }
+
+    /// <summary>
+    /// A new client that goes through the saved proxy when one is set.
+    /// </summary>
+    public static HttpClient getHttpClient()
+    {
+      var handler = new HttpClientHandler();
+      if (Config.current.Proxy.UseProxyServer)
+      {
+        handler.Proxy = Config.getServerProxy();
+        handler.UseProxy = true;
+      }
+      return new HttpClient(handler);
+    }
+
+    public static System.Threading.Tasks.Task<IHttpHead> sendHttpHeadAsync(string url, CancellationToken token)
+    {
+      FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
+      var head = builder.Bind(sendHead(url, token), Fun((Pass<HttpResponseMessage> resp) => builder.Return(ToHeadInfo(resp))));
+      return FSharpAsync.StartAsTask(head, null, null);
+    }
+
+    /// <summary>
+    /// Whether the host answers a ping within the timeout; a host that cannot be resolved does not.
+    /// </summary>
+    public static bool isDomainAlive(string host, double timeoutMs)
+    {
+      try
+      {
+        using (var ping = new Ping())
+        {
+          return ping.Send(host, (int)timeoutMs).Status == IPStatus.Success;
+        }
+      }
+      catch (PingException)
+      {
+        return false;
+      }
     }
 
     internal sealed class HttpHeadInfo : IHttpHead

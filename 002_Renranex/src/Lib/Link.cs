@@ -25,6 +25,20 @@ namespace Renranex.Lib
         internal IDownloadInfo download;
 
         /// <summary>
+        /// A node with no children yet, and a download of its url.
+        /// </summary>
+        public Link(string url, string name, bool isFile, string contentType)
+        {
+            this.uri = url;
+            this.name = name;
+            this.path = name;
+            this.isFile = isFile;
+            this.contentType = contentType;
+            this.children = new ObservableCollection<ILink>();
+            this.download = new DownloadInfo(url);
+        }
+
+        /// <summary>
         /// Read-only here; the download is assigned through the internal field.
         /// </summary>
         public override IDownloadInfo Download

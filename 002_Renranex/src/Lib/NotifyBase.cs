@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
@@ -14,7 +15,7 @@ namespace Renranex.Lib
         /// Uses F# structural equality, so assigning an equal value, such as an equal string,
         /// raises no PropertyChanged.
         /// </summary>
-        public void RaiseAndSet<T>(ref T oldValue, T newValue, string propertyName)
+        public void RaiseAndSet<T>(ref T oldValue, T newValue, [CallerMemberName] string propertyName = null)
         {
             if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(oldValue, newValue))
             {

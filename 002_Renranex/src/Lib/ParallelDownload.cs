@@ -22,7 +22,7 @@ namespace Renranex.Lib
         public static object writeLock {
             get
             {
-                return Renranex.Startup.Globals.SyncState.SyncRoot;
+                return Renranex.Startup.SyncState.SyncRoot;
             }
         }
 
@@ -30,6 +30,80 @@ namespace Renranex.Lib
         {
             Console.WriteLine("{0} - {1}", from , toValue);
             return new FileRange(from, toValue);
+        }
+
+        /// <summary>
+        /// A file is fetched in this many ranged parts at once, or in one when it is smaller.
+        /// </summary>
+        internal const int partCount = 4;
+
+        /// <summary>
+        /// Inclusive byte ranges that cover size bytes, e.g. 10 bytes give 0-1, 2-3, 4-5 and 6-9.
+        /// There is always at least one range; an empty file gives 0 to -1.
+        /// </summary>
+        public static IRange[] getParts(long size)
+        {
+            long count = size < partCount ? 1 : partCount;
+            long chunk = size / count;
+            var parts = new IRange[count];
+            for (long i = 0; i < count; i++)
+            {
+                parts[i] = createRange(i * chunk, i == count - 1 ? size - 1 : (i + 1) * chunk - 1);
+            }
+            return parts;
+        }
+
+        /// <summary>
+        /// The size of the file, or 0 when it does not exist.
+        /// </summary>
+        public static long getFileSize(string file)
+        {
+            return File.Exists(file) ? new FileInfo(file).Length : 0L;
+        }
+
+        /// <summary>
+        /// Writes the parts one after another into targetFile, replacing it, and deletes them.
+        /// </summary>
+        public static void mergeFile(string targetFile, string[] parts)
+        {
+            lock (writeLock)
+            {
+                using (var target = new FileStream(targetFile, FileMode.Create, FileAccess.Write))
+                {
+                    foreach (var part in parts.Where(File.Exists))
+                    {
+                        using (var source = File.OpenRead(part))
+                        {
+                            source.CopyTo(target);
+                        }
+                    }
+                }
+                foreach (var part in parts)
+                {
+                    File.Delete(part);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An ftp address is read through FtpCon; any other goes over HTTP in ranged parts.
+        /// </summary>
+        public static FSharpAsync<string> download(string targetFile, ILink link, BitmapSource icon, CancellationTokenSource tokenSource, CancellationToken token)
+        {
+            if (link.Url.StartsWith("ftp"))
+                return downloadFromFtp(targetFile, link, icon, tokenSource, token);
+            return FSharpAsync.AwaitTask(downloadFromHttp(targetFile, link, icon, tokenSource, token));
+        }
+
+        /// <summary>
+        /// Cancels the transfer and marks it stopped by hand; its bytes are kept for a resume.
+        /// </summary>
+        public static void manualStop(IDownloadInfo info)
+        {
+            if (info.CancelSource != null)
+                info.CancelSource.Cancel();
+            DownloadInfo2.finish(info, DownloadStatus.ManuallyStopped);
+            onDownloadNotCompleted(info);
         }
 
         public static string[] getTemporaryFileParts(string targetFile, IRange[] parts)

@@ -28,6 +28,12 @@ namespace Renranex.Lib
 
             public RedditSharp.Reddit Client;
 
+            public RedditHandle(RedditAgent agent, RedditSharp.Reddit client)
+            {
+                this.agent = agent;
+                this.Client = client;
+            }
+
             RedditSharp.Reddit IReddit.Reddit
             {
                 get
@@ -78,6 +84,27 @@ namespace Renranex.Lib
             internal RedditFactory()
             {
             }
+        }
+
+        /// <summary>
+        /// The board of open directories.
+        /// </summary>
+        public static string openDirSubreddit
+        {
+            get { return "/r/opendirectories"; }
+        }
+
+        /// <summary>
+        /// The client shared by the whole process, made on first use.
+        /// </summary>
+        public static IReddit getReddit()
+        {
+            return getRedditInternal.Invoke(null);
+        }
+
+        public static Subreddit getSubreddit(Reddit reddit, string name)
+        {
+            return reddit.GetSubreddit(name);
         }
 
         internal static FSharpFunc<Unit, IReddit> getRedditInternal

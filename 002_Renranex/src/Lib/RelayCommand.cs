@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using Renranex.Startup;
 
 namespace Renranex.Lib
 {
@@ -15,6 +16,26 @@ namespace Renranex.Lib
         /// command is used.
         /// </summary>
         internal FSharpDelegateEvent<EventHandler> @event;
+
+        /// <summary>
+        /// A command that is always enabled and ignores its parameter.
+        /// </summary>
+        public RelayCommand(Action action)
+            : this(new CommandHelpers.DefaultTruePredicate(), new CommandHelpers.ActionAdapter(action))
+        {
+        }
+
+        public RelayCommand(Func<object, bool> canExecute, Action<object> execute)
+            : this(new CommandHelpers.CanExecuteAdapter(canExecute), new CommandHelpers.GenericActionAdapter(execute))
+        {
+        }
+
+        internal RelayCommand(FSharpFunc<object, bool> canExecute, FSharpFunc<object, Unit> action)
+        {
+            this.canExecute = canExecute;
+            this.action = action;
+            this.@event = new FSharpDelegateEvent<EventHandler>();
+        }
 
         public void RaiseCanExecuteChanged()
         {

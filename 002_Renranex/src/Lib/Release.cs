@@ -22,6 +22,12 @@ namespace Renranex.Lib
   {
     internal string version;
 
+    public string Version
+    {
+      get { return version; }
+      set { version = value; }
+    }
+
     /// <summary>
     /// Each ReleaseFile has its own version, which may differ from this release's version.
     /// </summary>

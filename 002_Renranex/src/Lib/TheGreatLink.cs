@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Reactive;
 using Newtonsoft.Json;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;

@@ -65,7 +65,7 @@ namespace Renranex.Lib
               saveFile.Invoke(requestUri).Invoke(_arg2);
               // Marks the download stopped only after saveFile returns, so the state changes only
               // once the body has been written.
-              DownloadInfo.stop(link.Download);
+              DownloadInfo2.stop(link.Download);
               return computationExpression.Return<string>("");
             }));
           })),
@@ -76,7 +76,7 @@ namespace Renranex.Lib
             if (_arg3 is OperationCanceledException)
               return computationExpression.Return<string>("downloading was cancelled");
             var task = Log.error(_arg3);
-            DownloadInfo.interrupt(link.Download);
+            DownloadInfo2.interrupt(link.Download);
             return computationExpression.Return<string>(_arg3.Message);
           }))));
     }
@@ -222,6 +222,25 @@ namespace Renranex.Lib
             : "");
     }  // canDownload
 
+    /// <summary>
+    /// A name for targetFile that no file has yet, as GetUniqueFileName makes it.
+    /// </summary>
+    public static string getTargetFilename(string targetFile)
+    {
+      return GetUniqueFileName(Path.GetFileNameWithoutExtension(targetFile), targetFile, 1);
+    }
+
+    /// <summary>
+    /// Appends the body to targetFile, so a part that is resumed grows from where it stopped.
+    /// </summary>
+    public static void saveNewFile(string targetFile, ILink link, Uri uri, Stream content, CancellationToken token)
+    {
+      using (var fs = new FileStream(targetFile, FileMode.Append, FileAccess.Write))
+      {
+        CopyContent(content, fs, token, new byte[81920], link);
+      }
+    }
+
     internal static IDownloadCheck CreateCheckResult(bool ok, string err)
     {
         return new DownloadCheckResult(ok, err);
@@ -278,6 +297,12 @@ namespace Renranex.Lib
 
     internal sealed partial class DownloadCheckResult : IDownloadCheck
     {
+      internal DownloadCheckResult(bool succeeded, string err)
+      {
+        this.Succeeded = succeeded;
+        this.err = err;
+      }
+
       public bool Succeeded;
       public string err;
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace Renranex.Lib
+{
+    [Serializable]
+    public class DownloadSchedule : IDownloadSchedule
+    {
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+    }
+}
