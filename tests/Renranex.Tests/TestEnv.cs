@@ -33,7 +33,7 @@ namespace Renranex.Tests
         internal static void SetConfig(int crawlDepth = 1, bool ftpAnonymous = true, string ftpUser = null, string ftpPassword = null)
         {
             var c = Config.get();
-            Config.set(Config.create(c.Download, c.Reddit, crawlDepth, c.Proxy, Config.getRandWait(0, 0),
+            Config.set(Config.create(c.Download, c.Reddit, crawlDepth, Config.getProxy(false, false, null, null, null, null), Config.getRandWait(0, 0),
                 Config.getFtpSettings(ftpAnonymous, ftpUser, ftpPassword, c.FtpSettings.Mode), c.HomeUrl));
         }
 
