@@ -1,0 +1,222 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Renranex.IO;
+using Renranex.Lib;
+using Xunit;
+
+namespace Renranex.Tests
+{
+    /// <summary>
+    /// The engine's entry points take a WPF BitmapSource, which does not load here, so these run
+    /// the members beneath them as ParallelDownload.downloadFromHttp and downloadFromFtp join them.
+    /// </summary>
+    public class DownloadTests
+    {
+        private static byte[] NewFile(string folder, string name, int size)
+        {
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            File.WriteAllBytes(Path.Combine(folder, name), bytes);
+            return bytes;
+        }
+
+        private static FSharpFunc<Unit, Unit> Nothing()
+        {
+            return FSharpFunc<Unit, Unit>.FromConverter(_ => null);
+        }
+
+        /// <summary>
+        /// HEAD, the working file, the ranged parts fetched at once (each from where its file
+        /// ends), then merge and move, as downloadFromHttp does.
+        /// </summary>
+        private static async Task<(ILink link, string[] errors)> DownloadInParts(string url, string userFolder)
+        {
+            var cts = new CancellationTokenSource();
+            var link = Anchor.toLink2(url, Path.GetFileName(url), cts, cts.Token);
+            var head = ParallelDownload.validateHttpHeadIdForFile(await Html.sendHttpHeadAsync(url, cts.Token), url);
+            Assert.True(head.IsValid, head.Error);
+            ParallelDownload.setupDownload(Path.Combine(userFolder, head.FileName), link.Download, head.FileName);
+            var targetFile = link.Download.TargetFile;
+            var (parts, partFiles, partLinks) = ParallelDownload.getFileParts(targetFile, head, link, cts, cts.Token);
+            var errors = await Task.WhenAll(parts.Select((range, i) => FSharpAsync.StartAsTask(
+                Download.downloadFileSection<object>(partFiles[i], partLinks[i], null, range.From + partLinks[i].Download.DownloadedSize, range.To, Nothing(), true, cts, cts.Token), null, null)));
+            if (errors.All(string.IsNullOrEmpty))
+            {
+                DownloadInfo2.stop(link.Download);
+                ParallelDownload.mergeFile(targetFile, partFiles);
+                ParallelDownload.moveToUserFolder(link.Download);
+            }
+            return (link, errors);
+        }
+
+        [Fact]
+        public async Task FileOfSeveralPartsArrivesByteForByte()
+        {
+            TestEnv.SetConfig();
+            var site = TestEnv.NewFolder("files");
+            var bytes = NewFile(site, "movie.bin", 100_003);
+            var userFolder = TestEnv.NewFolder("user");
+            using var server = new WebServer(site);
+
+            var (link, errors) = await DownloadInParts(server.Url + "movie.bin", userFolder);
+
+            Assert.All(errors, e => Assert.Equal("", e));
+            Assert.Equal(4, link.Download.TargetFileParts.Count);
+            Assert.Equal(Path.Combine(userFolder, "movie.bin"), link.Download.TargetFileForUser);
+            Assert.Equal(bytes, File.ReadAllBytes(link.Download.TargetFileForUser));
+            Assert.False(File.Exists(link.Download.TargetFile + "_part1"));
+            Assert.Equal(DownloadStatus.Completed, link.Download.DownloadStatus);
+        }
+
+        [Fact]
+        public async Task PartCutShortResumesToTheSameBytes()
+        {
+            TestEnv.SetConfig();
+            var site = TestEnv.NewFolder("files");
+            var bytes = NewFile(site, "cut.bin", 40_000);
+            var userFolder = TestEnv.NewFolder("user");
+            using var server = new WebServer(site);
+            var working = Path.Combine(AppData.path, "127.0.0.1", "cut.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(working));
+            File.WriteAllBytes(working + "_part1", bytes.Take(4_000).ToArray());
+
+            var (link, errors) = await DownloadInParts(server.Url + "cut.bin", userFolder);
+
+            Assert.All(errors, e => Assert.Equal("", e));
+            Assert.Equal(bytes, File.ReadAllBytes(link.Download.TargetFileForUser));
+        }
+
+        [Fact]
+        public async Task ServerWithoutRangesGivesTheResumeError()
+        {
+            TestEnv.SetConfig();
+            var site = TestEnv.NewFolder("files");
+            NewFile(site, "whole.bin", 10_000);
+            using var server = new WebServer(site, ranges: false);
+            var cts = new CancellationTokenSource();
+            var head = await Html.sendHttpHeadAsync(server.Url + "whole.bin", cts.Token);
+            var link = Anchor.toLink2(server.Url + "whole.bin", "whole.bin", cts, cts.Token);
+            var partFile = Path.Combine(TestEnv.NewFolder("parts"), "whole.bin_part2");
+
+            var error = await FSharpAsync.StartAsTask(Download.downloadFileSection<object>(partFile, link, null, 5_000L, 9_999L, Nothing(), true, cts, cts.Token), null, null);
+
+            Assert.False(head.CanSupportRangeDownload);
+            Assert.Equal("server does not support resume", error);
+            Assert.False(File.Exists(partFile));
+        }
+
+        [Fact]
+        public async Task FtpFileArrives()
+        {
+            TestEnv.SetConfig();
+            var site = TestEnv.NewFolder("ftpfiles");
+            var bytes = NewFile(site, "song.mp3", 30_000);
+            var userFolder = TestEnv.NewFolder("user");
+            using var server = new FtpServer(site);
+            var url = server.Url + "song.mp3";
+            var cts = new CancellationTokenSource();
+            var link = Anchor.toLink2(url, "song.mp3", cts, cts.Token);
+
+            ParallelDownload.setupDownload(Path.Combine(userFolder, "song.mp3"), link.Download, "song.mp3");
+            var part = ParallelDownload.getTemporaryFileParts(link.Download.TargetFile, ParallelDownload.getParts(link.Download.ExpectedSize))[0];
+            using (var client = FtpCon.create(url))
+            using (var input = client.OpenRead("/song.mp3"))
+            {
+                Download.saveNewFile(part, link, new Uri(url), input, cts.Token);
+            }
+            DownloadInfo2.stop(link.Download);
+            ParallelDownload.mergeFile(link.Download.TargetFile, new[] { part });
+            ParallelDownload.moveToUserFolder(link.Download);
+
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(userFolder, "song.mp3")));
+        }
+
+        [Fact]
+        public void SavedDownloadListRoundTrip()
+        {
+            var info = new DownloadInfo("http://files.local/list.iso")
+            {
+                TargetFile = Path.Combine(AppData.path, "files.local", "list.iso"),
+                TargetFileForUser = "/home/user/list.iso",
+                ExpectedSize = 4096,
+                DownloadStatus = DownloadStatus.InProgress,
+                IsScheduled = true
+            };
+            info.DownloadSchedule.StartTime = new DateTime(2026, 1, 2, 3, 4, 5);
+
+            DownloadInfo2.saveToDb(info);
+            DownloadInfo2.stop(info);
+            var saved = DownloadInfo2.getDownloads().Single(d => d.Url == info.Url);
+
+            Assert.Equal(info.TargetFile, saved.TargetFile);
+            Assert.Equal("/home/user/list.iso", saved.TargetFileForUser);
+            Assert.Equal(DownloadStatus.Completed, saved.DownloadStatus);
+            Assert.Equal(4096, saved.DownloadedSize);
+            Assert.True(saved.IsScheduled);
+            Assert.Equal(info.DownloadSchedule.StartTime, saved.DownloadSchedule.StartTime);
+
+            DownloadInfo2.deleteFromDb(saved);
+            Assert.DoesNotContain(DownloadInfo2.getDownloads(), d => d.Url == info.Url);
+        }
+
+        [Fact]
+        public void CleanupRemovesPartsThatNoSavedDownloadOwns()
+        {
+            var folder = Path.Combine(AppData.path, "cleanup.local");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "keep.bin_part1"), "k");
+            File.WriteAllText(Path.Combine(folder, "orphan.bin_part2"), "o");
+
+            Download.cleanupExtraFiles(new[] { "keep.bin" });
+
+            Assert.True(File.Exists(Path.Combine(folder, "keep.bin_part1")));
+            Assert.False(File.Exists(Path.Combine(folder, "orphan.bin_part2")));
+        }
+
+        [Fact]
+        public void CanDownloadRefusesAFileThatExists()
+        {
+            var folder = TestEnv.NewFolder("exists");
+            var existing = Path.Combine(folder, "there.zip");
+            File.WriteAllText(existing, "x");
+
+            var refused = Download.canDownload(existing, null);
+            var allowed = Download.canDownload(Path.Combine(folder, "new.zip"), null);
+
+            Assert.False(refused.CanDownload);
+            Assert.Equal(existing + " already exists", refused.Error);
+            Assert.True(allowed.CanDownload);
+            Assert.Equal(Path.Combine(folder, "there_(1).zip"), Download.getTargetFilename(existing));
+        }
+
+        [Fact]
+        public void ManualStopCancelsAndKeepsTheBytesForAResume()
+        {
+            var folder = TestEnv.NewFolder("stopped");
+            var info = new DownloadInfo("http://files.local/stop.bin") { TargetFile = Path.Combine(folder, "stop.bin"), CancelSource = new CancellationTokenSource() };
+            var part = new DownloadInfo(info.Url) { TargetFile = info.TargetFile + "_part1" };
+            info.TargetFileParts.Add(part);
+            File.WriteAllText(part.TargetFile, "half");
+
+            ParallelDownload.manualStop(info);
+            DownloadInfo2.interrupt(info);
+
+            Assert.True(info.CancelSource.IsCancellationRequested);
+            Assert.Equal(DownloadStatus.ManuallyStopped, info.DownloadStatus);
+            Assert.Equal("half", File.ReadAllText(info.TargetFile + ".incomplete"));
+        }
+
+        [Fact]
+        public void PartsCoverTheFileWithoutGapsOrOverlap()
+        {
+            Assert.Equal(new[] { (0L, 1L), (2L, 3L), (4L, 5L), (6L, 9L) }, ParallelDownload.getParts(10).Select(r => (r.From, r.To)));
+            Assert.Equal(new[] { (0L, 2L) }, ParallelDownload.getParts(3).Select(r => (r.From, r.To)));
+            Assert.Single(ParallelDownload.getParts(0));
+        }
+    }
+}
