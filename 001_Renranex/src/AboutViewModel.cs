@@ -102,45 +102,45 @@ namespace Renranex
 
         private void OnOpenHtmlAgilityPackLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "MSPL.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MSPL.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenFluentFTPLicenseCommand()
         {
             // Several libraries share the one MIT text. Process.Start opens it in the shell's
             // default viewer and throws if the file is missing.
-            Process.Start(Path.Combine(exePath, "MIT.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MIT.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenJsonLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "MIT.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MIT.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenKnownFoldersLicenseCommand()
         {
             // KnownFolders has its own license file with this name next to the executable.
-            Process.Start(Path.Combine(exePath, "Whatever.License.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "Whatever.License.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenLiteDbLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "MIT.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MIT.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenLiveChartsLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "MIT.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MIT.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenMaterialDesignLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "MSPL.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "MSPL.txt")) { UseShellExecute = true });
         }
 
         private void OnOpenRedditSharpLicenseCommand()
         {
-            Process.Start(Path.Combine(exePath, "RedditSharp.License.txt"));
+            Process.Start(new ProcessStartInfo(Path.Combine(exePath, "RedditSharp.License.txt")) { UseShellExecute = true });
         }
 
         public string RenranexVersion

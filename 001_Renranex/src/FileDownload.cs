@@ -93,7 +93,7 @@ namespace Renranex
             // A download restored in a finished or halted state must not keep the speed plot
             // running.
             if (this.DownloadStatus == DownloadStatus.Interrupted ||
-                this.DownloadStatus == DownloadStatus.Stopped ||
+                this.DownloadStatus == DownloadStatus.ManuallyStopped ||
                 this.DownloadStatus == DownloadStatus.Completed)
             {
                 this.PlotInfo.Stop();
@@ -399,17 +399,17 @@ namespace Renranex
         {
             get
             {
-                if (this.IsScheduled && this.downloadInfo.DownloadStatus == DownloadStatus.Scheduled)
+                if (this.IsScheduled && this.downloadInfo.DownloadStatus == DownloadStatus.NotStarted)
                 {
                     return "File will be downloaded at " + DownloadSchedule.StartTime.ToShortTimeString();
                 }
                 else if(this.downloadInfo.DownloadStatus == DownloadStatus.Interrupted)
                 {
                     // These branches are checked in order, so a scheduled download whose status is
-                    // Scheduled shows its start time before any speed text.
+                    // NotStarted shows its start time before any speed text.
                     return string.Format("Download interrupted, {0} KB/sec", this.downloadInfo.DownloadSpeedKbPerSec);
                 }
-                else if (this.DownloadStatus == DownloadStatus.Stopped)
+                else if (this.DownloadStatus == DownloadStatus.ManuallyStopped)
                 {
                     return string.Format("Download manually stopped, {0} KB/sec", this.downloadInfo.DownloadSpeedKbPerSec);
                 }
@@ -527,7 +527,7 @@ namespace Renranex
         {
             return (this.downloadInfo.DownloadStatus == DownloadStatus.Completed ||
                     this.downloadInfo.DownloadStatus == DownloadStatus.Interrupted ||
-                    this.downloadInfo.DownloadStatus == DownloadStatus.Stopped);
+                    this.downloadInfo.DownloadStatus == DownloadStatus.ManuallyStopped);
         }
 
         bool CanResume(object arg)
@@ -537,7 +537,7 @@ namespace Renranex
             bool ret = (this.Url.StartsWith("http") &&
                     this.downloadInfo.DownloadStatus == DownloadStatus.Interrupted)
                     ||
-                    (this.downloadInfo.DownloadStatus == DownloadStatus.Stopped);
+                    (this.downloadInfo.DownloadStatus == DownloadStatus.ManuallyStopped);
 
             return ret;
         }

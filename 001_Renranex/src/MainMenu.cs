@@ -110,7 +110,7 @@ namespace Renranex
 
             foreach (var fave in Db.getFaves())
             {
-                var subMenu = menuFavorites.AddFavorite(new Uri(fave.Url), OnSubMenuRemoved);
+                var subMenu = menuFavorites.AddFavorite(new Uri(fave.url), OnSubMenuRemoved);
                 this.MenuItems.Add(subMenu);
             }
             
@@ -119,7 +119,7 @@ namespace Renranex
             this.MenuFavorites = menuFavorites;
             this.MenuReddit = menuReddit;
             
-            var config = Config.@get();
+            var config = Renranex.Lib.Config.@get();
             if(config.Reddit.OpenRedditOnStartup)
             {
                 this.SelectedMenu = menuReddit;

@@ -2,7 +2,6 @@ using Renranex.IO;
 using Renranex.Lib;
 using Renranex.Msg;
 using Renranex.OpenDirectory;
-using Renranex.Properties;
 using Renranex.Windows;
 using System;
 using System.ComponentModel;
@@ -87,7 +86,7 @@ namespace Renranex
                 var getRelease = await ReleaseCheck.isNewReleaseAvailable();
                 if (getRelease.Item1 && MessageBox.Show($"Release {getRelease.Item2.Version} is available for download.  Click OK to download the new release", "Download update", MessageBoxButton.OK, MessageBoxImage.Information) == MessageBoxResult.OK)
                 {
-                    Process.Start("http://downloads.example/");
+                    Process.Start(new ProcessStartInfo("http://downloads.example/") { UseShellExecute = true });
                 }
             }
             catch (System.Exception ex)

@@ -217,13 +217,13 @@ namespace Renranex
         {
             object iconToUse=null;
 
-            if (type == MenuType.AppHeader)
+            if (type == MenuType.ConfigHeader)
             {
                 iconToUse = icons["icon_config"];
             }
 
-            // This chain starts with if, not else if, so an AppHeader also falls through it, but
-            // no branch matches AppHeader and its icon stays "icon_config".
+            // This chain starts with if, not else if, so a ConfigHeader also falls through it, but
+            // no branch matches ConfigHeader and its icon stays "icon_config".
             if (type == MenuType.RedditHeader)
             {
                 iconToUse = icons["icon_reddit"];

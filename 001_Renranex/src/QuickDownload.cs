@@ -100,7 +100,7 @@ namespace Renranex
         {
             try
             {
-                var downloadPath = Config.getDownloadPath();
+                var downloadPath = Renranex.Lib.Config.getDownloadPath();
 
                 if (downloadPath.IsValid)
                 {

@@ -526,7 +526,7 @@ namespace Renranex.Config
             var ftpSettings = FS.Config.getFtpSettings(FtpLoginAnonymously, FtpUsername, FtpPassword, FtpMode);
 
             FS.Config.set(FS.Config.create(download, reddit, crawlDepth, proxy, randomWait, ftpSettings,
-                "TODO"));
+                FS.Config.get().HomeUrl));
         }
 
         /// <summary>

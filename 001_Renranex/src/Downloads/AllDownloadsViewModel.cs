@@ -98,7 +98,7 @@ namespace Renranex.Downloads
             {
                 await Task.Delay(500);
 
-                if (download.DownloadStatus == Renranex.IO.DownloadStatus.Transferring)
+                if (download.DownloadStatus == Renranex.IO.DownloadStatus.InProgress)
                     ((ICommand)download.StopDownloadCommand).Execute((object)null);
             }
         }
@@ -131,7 +131,7 @@ namespace Renranex.Downloads
 
             // In lite mode, if 3 or more downloads are transferring, the new download is stopped
             // after 30 s; the timer stops itself after one tick.
-            if (this.AllDownloads.Count<FileDownload>((Func<FileDownload, bool>)(d => d.DownloadStatus == Renranex.IO.DownloadStatus.Transferring)) >= 3)
+            if (this.AllDownloads.Count<FileDownload>((Func<FileDownload, bool>)(d => d.DownloadStatus == Renranex.IO.DownloadStatus.InProgress)) >= 3)
             {
                 DispatcherTimer t = new DispatcherTimer() { IsEnabled = true, Interval = TimeSpan.FromSeconds(30.0) };
                 t.Tick += (EventHandler)((sender, arg) => {
@@ -144,13 +144,13 @@ namespace Renranex.Downloads
 
         private async void OnResumeAllDownloads(ResumeAllDownloadMsg obj)
         {
-            // Snapshot plus 500 ms spacing, as in cancel; only downloads in Error or Stopped state
+            // Snapshot plus 500 ms spacing, as in cancel; only downloads in Interrupted or ManuallyStopped state
             // are resumed.
             foreach (FileDownload download in this.AllDownloads.ToArray<FileDownload>())
             {
                 await Task.Delay(500);
 
-                if (download.DownloadStatus == Renranex.IO.DownloadStatus.Error || download.DownloadStatus == Renranex.IO.DownloadStatus.Stopped)
+                if (download.DownloadStatus == Renranex.IO.DownloadStatus.Interrupted || download.DownloadStatus == Renranex.IO.DownloadStatus.ManuallyStopped)
                     ((ICommand)download.ResumeDownloadCommand).Execute((object)null);
             }
         }

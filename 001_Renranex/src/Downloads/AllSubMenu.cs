@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls;
-using MaterialDesignThemes.Wpf;
 
 namespace Renranex.Downloads
 {
@@ -35,9 +34,9 @@ namespace Renranex.Downloads
         {
             get
             {
-                // True only if at least one download is in Transferring state; queued or stopped
+                // True only if at least one download is in InProgress state; queued or stopped
                 // downloads do not count.
-                return ((AllDownloadsViewModel)this.view.DataContext).AllDownloads.Any<FileDownload>((Func<FileDownload, bool>)(f => f.DownloadStatus == Renranex.IO.DownloadStatus.Transferring));
+                return ((AllDownloadsViewModel)this.view.DataContext).AllDownloads.Any<FileDownload>((Func<FileDownload, bool>)(f => f.DownloadStatus == Renranex.IO.DownloadStatus.InProgress));
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using Renranex.Lib;
 using System.Windows;
 using System.Windows.Controls;
-using MaterialDesignThemes.Wpf;
 
 namespace Renranex.Favorites
 {
@@ -49,7 +48,7 @@ namespace Renranex.Favorites
                 return;
             // The database row is deleted before the menu is updated, so a failure later on still
             // leaves the favourite removed from storage.
-            Renranex.IO.Db.deleteFave(this.url);
+            Renranex.IO.Db.deleteFavorite(this.url);
             // Assumes ParentMenu is a FavoritesMenu; clearing the default here stops the parent
             // from showing a view for a deleted favourite.
             if (((FavoritesMenu)this.ParentMenu).DefaultSubItem == this)

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Renranex.Lib;
 using System;
-using MaterialDesignThemes.Wpf;
 
 namespace Renranex.Favorites
 {
@@ -59,7 +58,7 @@ namespace Renranex.Favorites
             {
                 Text = targetUri.Host,
                 Uri = targetUri,
-                ToolTip = (object)targetUri.AbsoluteUri,
+                ToolTip = targetUri.AbsoluteUri,
                 CanRemove = true,
                 ParentMenu = (Menu)this
             };

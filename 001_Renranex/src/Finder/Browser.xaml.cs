@@ -23,6 +23,19 @@ namespace Renranex.Finder
         {
         }
 
+        /// <summary>
+        /// Makes the WebBrowser control of this program render as the installed browser's major
+        /// version does, instead of the old default mode.
+        /// </summary>
+        public static void setEmulation(int majorVersion)
+        {
+            var program = System.IO.Path.GetFileName(System.Environment.ProcessPath);
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION"))
+            {
+                key.SetValue(program, majorVersion * 1000, Microsoft.Win32.RegistryValueKind.DWord);
+            }
+        }
+
         public Browser()
         {
             this.InitializeComponent();
@@ -204,9 +217,9 @@ namespace Renranex.Finder
 
         private void Home_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string url = this.UrlBox.Text;
             string homeUrl = Renranex.Lib.Config.get().HomeUrl;
-            Browser.IsValidUrl(url);
+            if (Browser.IsValidUrl(homeUrl))
+                this.browser.Navigate(new Uri(homeUrl));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Renranex.Config;
-using MaterialDesignThemes.Wpf;
 
 namespace Renranex.Finder
 {

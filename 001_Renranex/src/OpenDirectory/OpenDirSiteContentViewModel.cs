@@ -828,7 +828,7 @@ namespace Renranex.OpenDirectory
             {
                 // reset the cancellation of all downloads
                 IsCancelAllDownload = false;
-                var path = Config.getDownloadPath();
+                var path = Renranex.Lib.Config.getDownloadPath();
                 if (path.IsValid)
                 {
                     await this.DownloadFolder(path.DownloadPath, this.SelectedTreeContent);
@@ -864,7 +864,7 @@ namespace Renranex.OpenDirectory
             {
                 return;
             }
-            var path = Config.getDownloadPath();
+            var path = Renranex.Lib.Config.getDownloadPath();
             if (path.IsValid)
             {
                 // reset the cancellation of all downloads

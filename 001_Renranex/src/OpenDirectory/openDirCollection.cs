@@ -137,7 +137,16 @@ namespace Renranex.OpenDirectory
             return list;
         }
 
+        /// <summary>
+        /// The crawlers fill the source from worker threads, so the bound mirror is changed on the
+        /// dispatcher.
+        /// </summary>
         private void Links_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(() => this.MirrorChange(e));
+        }
+
+        private void MirrorChange(NotifyCollectionChangedEventArgs e)
         {
             if (this.listenForCollectionChanges)
             {

@@ -23,6 +23,8 @@ namespace Renranex.OpenDirectory
             // TreeView.SelectedItem is read-only and cannot be bound, so selection is pushed to
             // the view model from this event.
             this.treeContent.SelectedItemChanged += this.TreeContent_SelectedItemChanged;
+            // The log tab lists every message logged while the view exists.
+            Hub.listenOnDispatcher<ILog>(log => this.logList.Items.Add(log));
 		}
 
         private void TreeContent_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

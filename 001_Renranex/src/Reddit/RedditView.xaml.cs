@@ -1,4 +1,3 @@
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Windows.Controls;
 
@@ -20,6 +19,15 @@ namespace Renranex.Reddit
             {
                 await vm.TryAuthenticate();
             };
+        }
+
+        /// <summary>
+        /// TextBox.SelectedText cannot be bound, so the selection is copied to the post here.
+        /// </summary>
+        private void SelfText_SelectionChanged(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var box = (TextBox)sender;
+            ((RedditPost)box.DataContext).SelectedSelfText = box.SelectedText;
         }
     }
 }
