@@ -27,6 +27,10 @@ namespace Renranex.Tests
             var row = Db.savedCfgCollection.FindAll().Single();
             Assert.Equal(7, row.maxItemsPerDownload);
             Assert.Equal("http://home.local/", row.homeUrl);
+            var proxy = (System.Net.WebProxy)Config.getServerProxy();
+            Assert.Equal(new System.Uri("http://proxy.local:3128"), proxy.Address);
+            Assert.Equal("corp", ((System.Net.NetworkCredential)proxy.Credentials).Domain);
+            TestEnv.SetConfig();
         }
     }
 }
