@@ -128,11 +128,13 @@ namespace Renranex.Tests
             using var server = new WebServer(Site());
             var target = new ObservableCollection<ILink>();
             var cts = new CancellationTokenSource();
+            var req = Crawler.createCrawlRequest(target, server.Url, cts, new[] { ".*" }, _ => { });
             cts.Cancel();
+            cts.Dispose();
 
-            var result = await Crawler.crawlAsync(Crawler.createCrawlRequest(target, server.Url, cts, new[] { ".*" }, _ => { }));
+            var result = await Crawler.crawlAsync(req);
 
-            Assert.NotEqual("", result.Error);
+            Assert.Contains("cancel", result.Error);
             Assert.Empty(target);
         }
 

@@ -28,7 +28,7 @@ namespace Renranex.Lib
 
         public static ICrawlRequest createCrawlRequest(ObservableCollection<ILink> target, string url, CancellationTokenSource tokenSource, string[] filters, Action<string> onFileFound)
         {
-            return new CrawlRequest(target, url, filters, tokenSource, onFileFound);
+            return new CrawlRequest(target, url, filters, tokenSource, tokenSource.Token, onFileFound);
         }
 
         /// <summary>
@@ -108,10 +108,11 @@ namespace Renranex.Lib
             return validLinks;
         }
 
+        /// <summary>
+        /// The token is taken when the request is made, so it can still be read once the view has
+        /// cancelled and disposed its source.
+        /// </summary>
         [Serializable]
-        private sealed record CrawlRequest(ObservableCollection<ILink> TargetCollection, string ParentUrlRaw, string[] Filters, CancellationTokenSource TokenSource, Action<string> OnFileFound) : ICrawlRequest
-        {
-            public CancellationToken Token => TokenSource.Token;
-        }
+        private sealed record CrawlRequest(ObservableCollection<ILink> TargetCollection, string ParentUrlRaw, string[] Filters, CancellationTokenSource TokenSource, CancellationToken Token, Action<string> OnFileFound) : ICrawlRequest;
     }
 }
