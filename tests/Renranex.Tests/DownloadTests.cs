@@ -74,7 +74,7 @@ namespace Renranex.Tests
         }
 
         [Fact]
-        public async Task PartCutShortResumesToTheSameBytes()
+        public async Task PartCutShortResumesToTheSameBytesAndAWholePartIsNotFetchedAgain()
         {
             TestEnv.SetConfig();
             var site = TestEnv.NewFolder("files");
@@ -84,6 +84,7 @@ namespace Renranex.Tests
             var working = Path.Combine(AppData.path, "127.0.0.1", "cut.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(working));
             File.WriteAllBytes(working + "_part1", bytes.Take(4_000).ToArray());
+            File.WriteAllBytes(working + "_part2", bytes.Skip(10_000).Take(10_000).ToArray());
 
             var (link, errors) = await DownloadInParts(server.Url + "cut.bin", userFolder);
 

@@ -136,6 +136,10 @@ namespace Renranex.Lib
 
       return computationExpression.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar =>
       {
+        // A resumed section whose start lies past its end is already whole on disk, and an empty
+        // range cannot be asked for.
+        if (fromRange > toRange)
+          return computationExpression.Return<string>("");
         var task = Log.info("Downloading : " + targetFile);
 
         return downloadToFile(
