@@ -235,11 +235,12 @@ namespace Renranex.Lib
     }
 
     /// <summary>
-    /// Appends the body to targetFile, so a part that is resumed grows from where it stopped.
+    /// Appends the body to targetFile, so a part that is resumed grows from where it stopped. The
+    /// file may be moved while it is written, as a manual stop keeps it for the resume.
     /// </summary>
     public static void saveNewFile(string targetFile, ILink link, Uri uri, Stream content, CancellationToken token)
     {
-      using (var fs = new FileStream(targetFile, FileMode.Append, FileAccess.Write))
+      using (var fs = new FileStream(targetFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
       {
         CopyContent(content, fs, token, new byte[81920], link);
       }
