@@ -27,13 +27,13 @@ public static class Db
     public static bool dbBuilding { get; set; } = false;
 
     /// <summary>
-    /// Constructing a LiteDatabase creates the file on disk; this instance is never disposed, so it
-    /// can keep the file open while init opens it again.
+    /// Constructing a LiteDatabase creates the file on disk; this instance is disposed at once, so
+    /// the file is closed before init opens it again.
     /// </summary>
     public static void buildDbFileIfNotExist()
     {
         Console.WriteLine("Building Database...");
-        new LiteDatabase(dbFile);
+        new LiteDatabase(dbFile).Dispose();
     }
 
     /// <summary>
