@@ -1,8 +1,10 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Renranex.IO;
@@ -119,16 +121,18 @@ namespace Renranex.Tests
             var bytes = NewFile(site, "song.mp3", 30_000);
             var userFolder = TestEnv.NewFolder("user");
             using var server = new FtpServer(site);
-            var url = server.Url + "song.mp3";
             var cts = new CancellationTokenSource();
-            var link = Anchor.toLink2(url, "song.mp3", cts, cts.Token);
+            var listing = new ObservableCollection<ILink>();
+            await Ftp.crawlAsync(Crawler.createCrawlRequest(listing, server.Url, cts, new[] { ".*" }, _ => { }));
+            var link = listing.Single(l => l.Name == "song.mp3");
+            var uri = new Uri(link.Url);
 
             ParallelDownload.setupDownload(Path.Combine(userFolder, "song.mp3"), link.Download, "song.mp3");
             var part = ParallelDownload.getTemporaryFileParts(link.Download.TargetFile, ParallelDownload.getParts(link.Download.ExpectedSize))[0];
-            using (var client = FtpCon.create(url))
-            using (var input = client.OpenRead("/song.mp3"))
+            using (var client = FtpCon.create(link.Url))
+            using (var input = client.OpenRead(HttpUtility.UrlDecode(uri.PathAndQuery)))
             {
-                Download.saveNewFile(part, link, new Uri(url), input, cts.Token);
+                Download.saveNewFile(part, link, uri, input, cts.Token);
             }
             DownloadInfo2.stop(link.Download);
             ParallelDownload.mergeFile(link.Download.TargetFile, new[] { part });

@@ -77,9 +77,9 @@ namespace Renranex.Lib
 				{
 					case FtpFileSystemObjectType.File:
 					{
-						// The link is rebuilt from the host and the item's full path; any port,
-						// user or scheme detail in the parent URL is not carried over.
-						var str = String.Format("ftp://{0}{1}", uri.Host, item.FullName);
+						// The link is rebuilt from the host with its port and the item's full path; user
+						// details in the parent URL are not carried over.
+						var str = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
 						// The filters are checked against the unescaped local path, while the
 						// stored link keeps the formatted string.
 						var str0 = new Uri(str).LocalPath;
@@ -101,7 +101,7 @@ namespace Renranex.Lib
 					}
 					case FtpFileSystemObjectType.Directory:
 					{
-						var str = String.Format("ftp://{0}{1}", uri.Host, item.FullName);
+						var str = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
 						var str0 = new Uri(str).LocalPath;
 						if (Anchor.isValidHref(str0, item.Name, req.Filters))
 						{
