@@ -257,7 +257,8 @@ namespace Renranex.OpenDirectory
                     this.ShowAdditionalInfo = true;
                     this.SelectedInfoTab = 0;
                     // The returned task is not awaited, so the setter returns while the crawl
-                    // runs. The crawl's finally block sets this property back to false.
+                    // runs. The crawl's finally block sets this property back to false, unless a
+                    // newer crawl has replaced it by then.
                     this.OnCrawlUrlCommand();
                 }
                 else // otherwise cancel the current crawl progress
@@ -512,7 +513,10 @@ namespace Renranex.OpenDirectory
             {
                 return;
             }
+            // Expanding lists a folder not crawled yet; its listing is awaited before its children
+            // are read.
             folderLink.IsExpanded = true;
+            await folderLink.LoadingChildren;
             var targetFolder = Path.Combine(parentFolder, folderLink.Name);
             // Folder names also come from the remote listing and get the same containment check as
             // file names.
@@ -726,6 +730,7 @@ namespace Renranex.OpenDirectory
         /// </summary>
         private async Task OnCrawlUrlCommand()
         {
+            var ownToken = new CancellationTokenSource();
             try
             {
                 // reset search count in filters
@@ -737,7 +742,7 @@ namespace Renranex.OpenDirectory
                 // crawl would keep filling the cleared collection.
                 OnCancelCrawlCommand(null);
                 // create a new cancellation token source for a new crawl process
-                this.crawlToken = new CancellationTokenSource();
+                this.crawlToken = ownToken;
                 DownloadLinks.Clear();
                 // The filters are captured once when the request is created, so changing the
                 // selection mid-crawl does not affect this crawl.
@@ -753,10 +758,15 @@ namespace Renranex.OpenDirectory
             }
             finally
             {
-                OpenDirCollection.StopCrawlProgress(this.DownloadLinks);
-                // Setting this to false goes through the setter, which runs OnCancelCrawlCommand
-                // again.
-                this.IsCrawlingUrl = false;
+                // Only the current crawl resets the crawling state: a crawl replaced by a newer one
+                // would otherwise cancel that newer crawl's token.
+                if (ownToken == this.crawlToken)
+                {
+                    OpenDirCollection.StopCrawlProgress(this.DownloadLinks);
+                    // Setting this to false goes through the setter, which runs
+                    // OnCancelCrawlCommand again.
+                    this.IsCrawlingUrl = false;
+                }
             }
         }
 

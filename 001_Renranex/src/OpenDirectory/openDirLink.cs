@@ -25,6 +25,7 @@ namespace Renranex.OpenDirectory
         private Func<string[]> getFilters;
         private Action<string> onFileFound;
         private OpenDirLink parentLink;
+        private Task loadingChildren = Task.CompletedTask;
 
         public OpenDirLink(ILink link, Func<string[]> getFilters, Action<string> onFileFound)
         {
@@ -152,9 +153,20 @@ namespace Renranex.OpenDirectory
                 this.RaiseAndSet(ref this.isExpanded, value);
                 this.OnPropertyChanged("Icon");
                 // Not awaited: expanding starts a crawl in the background and the setter returns
-                // at once.
-                this.LoadChildren();
+                // at once. A listing still running is kept, so the folder is not crawled twice.
+                if (this.loadingChildren.IsCompleted)
+                {
+                    this.loadingChildren = this.LoadChildren();
+                }
             }
+        }
+
+        /// <summary>
+        /// The folder's latest listing, for a caller that needs its children.
+        /// </summary>
+        internal Task LoadingChildren
+        {
+            get { return this.loadingChildren; }
         }
 
         public override bool IsFile
