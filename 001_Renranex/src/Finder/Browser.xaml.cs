@@ -68,7 +68,7 @@ namespace Renranex.Finder
             }
             else
             {
-                new Renranex.Reddit.SubmitPostView(this.Url)
+                new Renranex.Reddit.SubmitPostView(this.DisplayUrl)
                 {
                     Owner = Application.Current.MainWindow
                 }.ShowDialog();
