@@ -116,9 +116,10 @@ namespace Renranex.Downloads
 
         private void OnNewDownload(INewDownload msg)
         {
-            // Duplicates are matched on TargetFileForUser; a second request for the same file is
-            // ignored and not saved.
-            var existingDownload = this.AllDownloads.FirstOrDefault( f=>f.TargetFileForUser == msg.DownloadInfo.TargetFileForUser);
+            // Duplicates are matched on TargetFileForUser, or on TargetFile while the download has
+            // no user file yet (a scheduled one); a second request for the same file is ignored
+            // and not saved.
+            var existingDownload = this.AllDownloads.FirstOrDefault( f=>msg.DownloadInfo.TargetFileForUser == null ? f.TargetFile == msg.DownloadInfo.TargetFile : f.TargetFileForUser == msg.DownloadInfo.TargetFileForUser);
             if (existingDownload != null)
                 return;
 
