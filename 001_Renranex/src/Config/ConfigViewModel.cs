@@ -495,9 +495,10 @@ namespace Renranex.Config
                 }
                 catch
                 {
+                    // The refused copy is removed, and an earlier file, if any, is put back.
+                    File.Delete(oldPath);
                     if (File.Exists(bakFile))
                     {
-                        File.Delete(oldPath);
                         File.Move(bakFile, oldPath);
                     }
                 }
