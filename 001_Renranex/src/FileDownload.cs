@@ -590,6 +590,7 @@ namespace Renranex
             if (MessageBox.Show("Are you sure you want to delete this file?", "Please confirm", MessageBoxButton.YesNo, MessageBoxImage.Hand)
                         == MessageBoxResult.Yes)
             {
+                DownloadInfo2.deleteFromDb(this);
                 this.DeleteFile();
             }
         }
