@@ -86,8 +86,9 @@ namespace Renranex.Reddit
                 }
                 else
                 {
-                    // Without stored credentials posts are still loaded, anonymously.
-                    await OnGetRedditPosts();
+                    // Without stored credentials posts are still loaded, anonymously; the current
+                    // page is refreshed, so showing the view again does not list it twice.
+                    await OnRefreshCommand();
                 }
             }
             catch
