@@ -578,9 +578,11 @@ namespace Renranex
             if(MessageBox.Show("Are you sure you want to start all over again with this download?", "Please confirm", MessageBoxButton.YesNo, MessageBoxImage.Hand)
                                     == MessageBoxResult.Yes)
             {
-                // DeleteFile removes this item from the list and clears the callback, but the
-                // resume still runs on this instance after that.
+                // The files go, but the item stays on the list, as the resume runs on this instance.
+                var removeFromList = this.removeFromList;
+                this.removeFromList = d => { };
                 this.DeleteFile();
+                this.removeFromList = removeFromList;
                 await this.OnResumeDownloadCommand(obj);
             }
         }
@@ -597,6 +599,8 @@ namespace Renranex
 
         private void DeleteFile()
         {
+            // A pending automatic resume must not bring the deleted files back.
+            resumeDownloadTimer.Stop();
             // The part files are deleted first, then the working file and the user-visible file.
             // Missing files are skipped.
             foreach (var filePart in this.TargetFileParts)
@@ -634,6 +638,8 @@ namespace Renranex
 
         private async Task OnResumeDownloadCommand(object arg)
         {
+            // A pending automatic resume is replaced by this one.
+            resumeDownloadTimer.Stop();
             retryCount = 0;
             await this.ResumeDownload();
         }

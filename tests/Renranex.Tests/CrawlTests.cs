@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Renranex.IO;
 using Renranex.Lib;
 using Xunit;
 
@@ -158,19 +159,16 @@ namespace Renranex.Tests
             TestEnv.SetConfig();
             using var first = new WebServer(Site());
             using var second = new WebServer(Site());
-            var listFile = @"C:\Work\Renranex\Renranex\Resources\TheGreatList.txt";
-            File.WriteAllLines(listFile, new[] { "first|" + first.Url, "second|" + second.Url });
-            var before = DateTime.Now.AddSeconds(-1);
+            File.WriteAllLines(Path.Combine(AppData.path, "TheGreatList.txt"), new[] { "first|" + first.Url, "second|" + second.Url });
+            var results = Path.Combine(AppData.path, "TheGreatList.results.txt");
+            File.Delete(results);
 
             await TheGreatLink.populate();
 
-            var saved = Directory.GetFiles(Path.GetTempPath())
-                .Where(f => File.GetLastWriteTime(f) >= before)
-                .Select(File.ReadAllText)
-                .Where(t => t.StartsWith(first.Url) || t.StartsWith(second.Url))
-                .ToArray();
-            Assert.Equal(2, saved.Length);
-            Assert.All(saved, t => Assert.Contains("a.mp4", t));
+            // Each site is saved as its address, then the json of its links, a line each.
+            var lines = File.ReadAllLines(results);
+            Assert.Equal(new[] { first.Url, second.Url }, new[] { lines[0], lines[2] });
+            Assert.All(new[] { lines[1], lines[3] }, json => Assert.Contains(Newtonsoft.Json.Linq.JArray.Parse(json), l => (string)l["Name"] == "a.mp4"));
         }
     }
 }

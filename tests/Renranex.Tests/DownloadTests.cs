@@ -114,6 +114,22 @@ namespace Renranex.Tests
         }
 
         [Fact]
+        public async Task BodyArrivesWhenTheTokenCannotBeCancelled()
+        {
+            var site = TestEnv.NewFolder("files");
+            var bytes = NewFile(site, "big.bin", 4_000_000);
+            using var server = new WebServer(site);
+            var link = Anchor.toLink2(server.Url + "big.bin", "big.bin", new CancellationTokenSource(), CancellationToken.None);
+            var target = Path.Combine(TestEnv.NewFolder("whole"), "big.bin");
+            using var client = new System.Net.Http.HttpClient();
+            using var resp = await client.GetAsync(link.Url, System.Net.Http.HttpCompletionOption.ResponseHeadersRead);
+
+            Download.saveNewFile(target, link, new Uri(link.Url), await resp.Content.ReadAsStreamAsync(), CancellationToken.None);
+
+            Assert.Equal(bytes, File.ReadAllBytes(target));
+        }
+
+        [Fact]
         public async Task FtpFileArrives()
         {
             TestEnv.SetConfig();
@@ -214,6 +230,18 @@ namespace Renranex.Tests
             Assert.True(info.CancelSource.IsCancellationRequested);
             Assert.Equal(DownloadStatus.ManuallyStopped, info.DownloadStatus);
             Assert.Equal("half", File.ReadAllText(info.TargetFile + ".incomplete"));
+        }
+
+        [Fact]
+        public void ResumedDownloadCountsTheBytesItHadAsDone()
+        {
+            var info = new DownloadInfo("http://files.local/resumed.bin") { ExpectedSize = 8_000_000, InitialSize = 4_000_000, DownloadedSize = 6_000_000 };
+            info.Stopwatch.Start();
+            Thread.Sleep(200);
+            info.Stopwatch.Stop();
+
+            // 2 MB came in this run and 2 MB are left, so what is left takes as long again.
+            Assert.InRange(info.RemainingTime.TotalSeconds / info.Stopwatch.Elapsed.TotalSeconds, 0.9, 1.1);
         }
 
         [Fact]

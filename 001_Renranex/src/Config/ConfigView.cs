@@ -21,6 +21,7 @@ namespace Renranex.Config
             this.InitializeComponent();
             proxyPassword.Password = vm.PasswordProxy;
             redditPassword.Password = vm.PasswordReddit;
+            ftpPassword.Password = vm.FtpPassword;
 
             // Handlers are attached after the initial fill, so filling the boxes does not write
             // back to the view model.

@@ -126,7 +126,7 @@ namespace Renranex.Config
             }
             set
             {
-                RaiseAndSet(ref openRedditOnStartup, value, nameof(openRedditOnStartup));
+                RaiseAndSet(ref openRedditOnStartup, value, nameof(OpenRedditOnStartup));
             }
         }
 
@@ -454,10 +454,17 @@ namespace Renranex.Config
             IsLoggingInToReddit = true;
             IsLoggedInToReddit = false;
 
-            var user = await Lib.RedditCop.loginAsync(Lib.RedditCop.getReddit().Reddit, UsernameReddit, PasswordReddit);
-
-            IsLoggingInToReddit = false;
-            IsLoggedInToReddit = true;
+            RedditSharp.Things.AuthenticatedUser user = null;
+            try
+            {
+                user = await Lib.RedditCop.loginAsync(Lib.RedditCop.getReddit().Reddit, UsernameReddit, PasswordReddit);
+            }
+            finally
+            {
+                // A refused login throws; it no longer shows as logging in.
+                IsLoggingInToReddit = false;
+            }
+            IsLoggedInToReddit = user is object;
 
 
             Lib.Hub.send(new Msg.LoggedInMsg { IsLoggedIn = user is object, User = user });

@@ -95,7 +95,7 @@ namespace Renranex.Finder
         {
             if (e.Key != Key.Return)
                 return;
-            if (!this.UrlBox.Text.StartsWith("http") && !this.UrlBox.Text.StartsWith("ftp"))
+            if (!this.UrlBox.Text.Contains("://"))
                 this.UrlBox.Text = "http://" + this.UrlBox.Text;
             // Url is set before DisplayUrl; only the change to Url triggers navigation.
             this.Url = this.DisplayUrl = this.UrlBox.Text;
@@ -151,7 +151,6 @@ namespace Renranex.Finder
                 return;
             Log.info("UrlChanged");
             string url = e.NewValue.ToString();
-            // new Uri throws on a malformed value that still passes the prefix check.
             browser.browser.Source = new Uri(url);
         }
 

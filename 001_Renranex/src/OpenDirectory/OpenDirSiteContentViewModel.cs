@@ -172,10 +172,10 @@ namespace Renranex.OpenDirectory
         private bool ValidateStopStartTimes()
         {
             // Only the time of day is compared; the dates are ignored. When the stop time is not
-            // after the start time, the stop becomes start plus 4 hours. For example, start 10:00
-            // and stop 09:00 give a stop of 14:00. The field is written directly, so the setter
-            // and its notification are bypassed. When no schedule is set, this always returns
-            // true.
+            // after the start time, the stop becomes start plus 4 hours, or 23:59:59 when that
+            // passes midnight. For example, start 10:00 and stop 09:00 give a stop of 14:00. The
+            // field is written directly, so the setter's check does not run again, and the change
+            // is notified. When no schedule is set, this always returns true.
             if (this.IsDownloadScheduled)
             {
                 if (this.downloadStopTime.HasValue && this.downloadStartTime.HasValue)
@@ -186,7 +186,9 @@ namespace Renranex.OpenDirectory
                     var startTime = new TimeSpan(start.Hour, start.Minute, start.Second);
                     if (stopTime <= startTime)
                     {
-                        this.downloadStopTime = start.AddHours(4);
+                        // The stop stays on the start's day, as only the time of day is compared.
+                        this.downloadStopTime = start.AddHours(4).Date == start.Date ? start.AddHours(4) : start.Date.AddDays(1).AddSeconds(-1);
+                        this.OnPropertyChanged(nameof(DownloadStopTime));
                         Log.error("The download end time must be greater than the start time");
                         return false;
                     }
@@ -200,7 +202,9 @@ namespace Renranex.OpenDirectory
                     var startTime = new TimeSpan(start.Hour, start.Minute, start.Second);
                     if (stopTime <= startTime)
                     {
-                        this.downloadStopTime = start.AddHours(4);
+                        // The stop stays on the start's day, as only the time of day is compared.
+                        this.downloadStopTime = start.AddHours(4).Date == start.Date ? start.AddHours(4) : start.Date.AddDays(1).AddSeconds(-1);
+                        this.OnPropertyChanged(nameof(DownloadStopTime));
                         Log.error("The download end time must be greater than the start time");
                         return false;
                     }
@@ -419,7 +423,7 @@ namespace Renranex.OpenDirectory
         /// </summary>
         private bool CanAddAsFavorite(object arg)
         {
-            return !String.IsNullOrWhiteSpace(this.Url);
+            return this.HasValidUri(arg);
         }
 
         /// <summary>
@@ -489,10 +493,11 @@ namespace Renranex.OpenDirectory
                     await Log.error(error);
                 }
             }
-            catch
+            catch (System.Exception e)
             {
                 cancelToken.Cancel();
                 DownloadInfo2.stop(item.Download);
+                await Log.error(e.Message);
             }
             finally
             {
@@ -705,15 +710,16 @@ namespace Renranex.OpenDirectory
                     }
                 }
             }
-            // search for custom filters in filenames
+            // search for custom filters in filenames; a file whose extension the custom filter
+            // lists was counted above already
             var customFilter = this.SearchFilters.Last();
-            if (customFilter.IsSelected)
+            if (customFilter.IsSelected && !customFilter.SearchFilter.Extensions.Contains(extension))
             {
                 foreach (var ext in customFilter.SearchFilter.Extensions)
                 {
                     // The star is expanded the same way as in GetSelectedFilters, so the counts
                     // agree with the crawl filter.
-                    var matchString = ext.Trim().StartsWith("*") ? '.' + ext : ext;
+                    var matchString = ext.Trim().StartsWith("*") ? '.' + ext.Trim() : ext.Trim();
                     if (Regex.IsMatch(targetFileName, matchString))
                     {
                         customFilter.Count += 1;
@@ -860,7 +866,7 @@ namespace Renranex.OpenDirectory
                 Renranex.Lib.Log.error("saving a favorite is not allowed in LITE mode");
                 return;
             }
-            // Uri throws when Url is not absolute, but this command only requires a non-blank Url.
+            // The command is enabled only for an http, https or ftp address.
             var fave = new Renranex.Msg.AddFaveMsg { Uri = new Uri(this.Url) };
             Renranex.Lib.Hub.send(fave);
         }

@@ -110,6 +110,10 @@ namespace Renranex.OpenDirectory
         protected override void ClearItems()
         {
             this.listenForCollectionChanges = false;
+            foreach (OpenDirLink link in this)
+            {
+                link.Dispose();
+            }
             base.ClearItems();
             this.source.Clear();
             this.listenForCollectionChanges = true;
@@ -170,6 +174,7 @@ namespace Renranex.OpenDirectory
                     if (linkToRemove != null)
                     {
                         base.Remove(linkToRemove);
+                        ((OpenDirLink)linkToRemove).Dispose();
                     }
                 }
             }

@@ -179,6 +179,8 @@ namespace Renranex.OpenDirectory
             set
             {
                 this.link.IsFile = value;
+                // Cleared so the next read picks the file or folder icon.
+                this.icon = null;
                 this.OnPropertyChanged("IsFile");
                 this.OnPropertyChanged("Icon");
             }
@@ -301,14 +303,19 @@ namespace Renranex.OpenDirectory
                     var req = Crawler.createCrawlRequest(this.children.Source, this.Url, cancelSource, getFilters.Invoke(), onFileFound);
 
                     // URLs starting with "http" (including https) use the web crawler; anything
-                    // else goes to the FTP crawler.
+                    // else goes to the FTP crawler. A failed listing is logged, as a site's is.
+                    ICrawlResult result;
                     if (this.Url.StartsWith("http"))
                     {
-                        await Crawler.crawlAsync(req);
+                        result = await Crawler.crawlAsync(req);
                     }
                     else
                     {
-                        await Ftp.crawlAsync(req);
+                        result = await Ftp.crawlAsync(req);
+                    }
+                    if (!string.IsNullOrWhiteSpace(result.Error))
+                    {
+                        await Log.error(result.Error);
                     }
                 }
                 finally

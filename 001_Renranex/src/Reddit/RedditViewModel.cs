@@ -93,15 +93,16 @@ namespace Renranex.Reddit
             }
             catch
             {
+                IsFetchInProgress = false;
                 await Log.error($"Unable to authenticate with reddit using the stored credentials");
             }
         }
 
         private async Task OnBackCommand()
         {
-            // Steps back by the size of the current page, not by take, clamped at zero; with skip
-            // 15 and 15 posts shown it becomes 0.
-            skip -= RedditPosts.Count;
+            // Steps back by one full page, clamped at zero, as every page before the current one
+            // was full; with skip 15 it becomes 0.
+            skip -= take;
             if (skip < 0) skip = 0;
 
             RedditPosts.Clear();

@@ -23,6 +23,7 @@ namespace Renranex.Registration
             var timer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(5000), IsEnabled = true };
             timer.Tick += (s, a) =>
             {
+                timer.Stop();
                 this.Close();
             };
         }

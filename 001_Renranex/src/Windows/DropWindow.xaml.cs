@@ -107,7 +107,7 @@ namespace Renranex.Windows
             {
                 if (this.Top < targetTop)
                 {
-                    timer.Interval.Add(TimeSpan.FromMilliseconds(-5));
+                    timer.Interval = timer.Interval.Add(TimeSpan.FromMilliseconds(-5));
                     this.Top += 100;
                 }
                 else

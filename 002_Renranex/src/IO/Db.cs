@@ -106,11 +106,10 @@ public static class Db
             }
         }
 
-        // GetCollection has just assigned this handle, so the null branch below is reached only if
-        // that call returned null.
+        // GetCollection has just assigned this handle; the indexes are ensured once per process.
         if (!buildingDwnCollection)
         {
-            if (savedDwnCollection == null)
+            if (savedDwnCollection != null)
             {
                 Console.WriteLine("Building DbDownload...");
 

@@ -167,11 +167,11 @@ namespace Renranex.Lib
 
         /// <summary>
         /// Recomputed on every read. Only bytes past InitialSize count toward speed, so a resumed
-        /// download is not credited with bytes it already had.
+        /// download is not credited with bytes it already had; the bytes it had are not pending.
         /// </summary>
         public override TimeSpan RemainingTime
         {
-            get { return computeRemainingTime(stopWatch, DownloadedSize - InitialSize, expectedSize); }
+            get { return computeRemainingTime(stopWatch, DownloadedSize - InitialSize, expectedSize - InitialSize); }
         }
 
         public override string RemainingTimePretty

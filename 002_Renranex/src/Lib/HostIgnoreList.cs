@@ -22,7 +22,7 @@ namespace Renranex.Lib
 
     public static bool shouldIgnore(Uri uri)
     {
-      return Array.Find(HostIgnoreList.domainsToIgnore, c => c.Contains(uri.Host)) != null;
+      return Array.Find(HostIgnoreList.domainsToIgnore, c => uri.Host.Contains(c)) != null;
     }
   }
 }

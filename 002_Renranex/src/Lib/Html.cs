@@ -201,7 +201,8 @@ namespace Renranex.Lib
               return Path.GetFileName(uri.AbsoluteUri.Replace(uri.Query, "").TrimEnd('/'));
             return Path.GetFileName(uri.AbsoluteUri.TrimEnd('/'));
           }
-          return Path.GetFileName(System.Web.HttpUtility.UrlDecode(resp.RequestMessage.RequestUri.AbsoluteUri));
+          // A failed HEAD has no response, and so no file name.
+          return Path.GetFileName(System.Web.HttpUtility.UrlDecode(resp?.RequestMessage.RequestUri.AbsoluteUri ?? ""));
         }
       }
     }

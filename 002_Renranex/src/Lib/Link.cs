@@ -79,7 +79,7 @@ namespace Renranex.Lib
         public override string Url
         {
             get { return uri; }
-            set { RaiseAndSet(ref uri, value, "Uri"); }
+            set { RaiseAndSet(ref uri, value, "Url"); }
         }
 
         public override bool IsFile

@@ -251,6 +251,10 @@ namespace Renranex.Lib
 
                         if (partLinks == null)
                             throw new ArgumentNullException("array");
+                        // With no known size there are no ranges to fetch, so the plain
+                        // single-stream download takes over, as for a server without ranges.
+                        if (head2.FileSize == null)
+                            return ExtraTopLevelOperators.DefaultAsyncBuilder.Return("the file size is unknown, so the server does not support resume");
 
                         long downloadedSize = 0L;
                         int index = 0;
@@ -260,9 +264,7 @@ namespace Renranex.Lib
                             checked { ++index; }
                         }
                         // When the part files already hold at least the full size, this goes
-                        // straight to merge and move without a network transfer. The cast throws
-                        // if FileSize is null, and with no size there are no parts, so the sum
-                        // stays zero.
+                        // straight to merge and move without a network transfer.
                         if (downloadedSize >= (long)head2.FileSize)
                         {
                             IDownloadInfo info = link.Download;

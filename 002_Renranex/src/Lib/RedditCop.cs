@@ -373,8 +373,8 @@ namespace Renranex.Lib
             public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
                 // Disposing the writer flushes any lines still buffered. This runs only after the
-                // loop finishes; if a post throws, the combined workflow stops and this step is
-                // never reached.
+                // loop finishes; if a post throws, this step is not reached, and the Using around
+                // the workflow disposes the writer instead.
                 this.writer.Dispose();
                 PrintfFormat<Unit, TextWriter, Unit, Unit, Unit> format = new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("Done fetching posts");
                 PrintfModule.PrintFormatToTextWriter<Unit>(Console.Out, format);
@@ -400,7 +400,7 @@ namespace Renranex.Lib
                 FSharpRef<int> counter = new FSharpRef<int>(1);
                 // The loop walks the whole Posts listing, with no skip or take, and the done step
                 // runs only after every post has been handled.
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.For<Post>((IEnumerable<Post>)this.subreddit.Posts, new RedditCop.PostWriter(writer, counter)), ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new RedditCop.DoneMessagePrinter(writer)));
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(writer, FSharpFunc<StreamWriter, FSharpAsync<Unit>>.FromConverter(_ => ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.For<Post>((IEnumerable<Post>)this.subreddit.Posts, new RedditCop.PostWriter(writer, counter)), ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new RedditCop.DoneMessagePrinter(writer)))));
             }
         }
 

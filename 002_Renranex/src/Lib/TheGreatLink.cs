@@ -9,6 +9,7 @@ using Microsoft.FSharp.Collections;
 
 using print = System.Console;
 using Microsoft.FSharp.Control;
+using Renranex.IO;
 
 namespace Renranex.Lib
 {
@@ -55,8 +56,8 @@ namespace Renranex.Lib
         private sealed class SecondPartSelector : FSharpFunc<string[], string>
         {
                 /// <summary>
-                /// A line without '|' makes this index throw while the For loop enumerates, outside
-                /// the per-site TryWith, so it ends the whole run. For "a|b|c" this yields "b".
+                /// Only lines holding a '|' reach this, so the index is there. For "a|b|c" this
+                /// yields "b".
                 /// </summary>
                 public override string Invoke(string[] ar) => ar[1];
         }
@@ -79,9 +80,9 @@ namespace Renranex.Lib
 
                 public override FSharpAsync<Unit> Invoke(StreamWriter writer)
                 {
-                        // The url and json are written back to back with no separator.
-                        writer.Write(url);
-                        writer.Write(json);
+                        // The url and the json each take a line of their own.
+                        writer.WriteLine(url);
+                        writer.WriteLine(json);
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
         }
@@ -102,10 +103,9 @@ namespace Renranex.Lib
                         // The crawl result itself is unused; the links come from the collection
                         // the crawler filled.
                         string json = JsonConvert.SerializeObject((object) source);
-                        // Each site gets its own new, empty temp file, which AppendText then
-                        // writes to.
-                        string tempFileName = Path.GetTempFileName();
-                        return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(File.AppendText(tempFileName), new ContentFileWriter(url, json));
+                        // Every site is appended to one results file beside the list.
+                        string resultsFile = Path.Combine(AppData.path, "TheGreatList.results.txt");
+                        return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(File.AppendText(resultsFile), new ContentFileWriter(url, json));
                 }
         }
 
@@ -145,8 +145,8 @@ namespace Renranex.Lib
 
                 public override FSharpAsync<Unit> Invoke(StreamWriter writer)
                 {
-                        // No newline is written, so successive entries run together in the log.
-                        writer.Write(url + " : " + error.Message);
+                        // Each entry takes a line of its own.
+                        writer.WriteLine(url + " : " + error.Message);
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
         }
@@ -185,9 +185,10 @@ namespace Renranex.Lib
         {
                 public override FSharpAsync<Unit> Invoke(Unit unitVar)
                 {
-                        string[] lines = File.ReadAllLines(@"C:\Work\Renranex\Renranex\Resources\TheGreatList.txt");
-                        // Map is lazy, so each line is split only when the loop reaches it.
-                        IEnumerable<string> urls = SeqModule.Map<string[], string>(new SecondPartSelector(), SeqModule.Map<string, string[]>(new PipeSplitter(), (IEnumerable<string>) lines));
+                        string[] lines = File.ReadAllLines(Path.Combine(AppData.path, "TheGreatList.txt"));
+                        // Map is lazy, so each line is split only when the loop reaches it. Lines
+                        // without a '|', such as blank ones, are passed over.
+                        IEnumerable<string> urls = SeqModule.Map<string[], string>(new SecondPartSelector(), SeqModule.Map<string, string[]>(new PipeSplitter(), SeqModule.Filter<string>(FSharpFunc<string, bool>.FromConverter(line => line.Contains("|")), lines)));
                         // Sites are crawled one after another; the next starts only after the
                         // previous one is saved or logged.
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.For<string>(urls, new UrlSpider());

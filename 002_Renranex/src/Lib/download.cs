@@ -29,7 +29,7 @@ namespace Renranex.Lib
       {
         token.ThrowIfCancellationRequested();
         var task = FSharpAsync.AwaitTask(contentStream.ReadAsync(buffer, 0, buffer.Length));
-        int num = FSharpAsync.RunSynchronously(task, new FSharpOption<int>(0), new FSharpOption<CancellationToken>(token));
+        int num = FSharpAsync.RunSynchronously(task, null, new FSharpOption<CancellationToken>(token));
         // The count is added before the end test, so the final zero-byte read adds nothing and
         // DownloadedSize always equals the bytes read so far.
         link2.Download.DownloadedSize += Convert.ToInt64(num);
@@ -39,7 +39,7 @@ namespace Renranex.Lib
           break;
         token.ThrowIfCancellationRequested();
         var task2 = FSharpAsync.AwaitTask(fs.WriteAsync(buffer, 0, num));
-        FSharpAsync.RunSynchronously(task2, new FSharpOption<int>(0), new FSharpOption<CancellationToken>(token));
+        FSharpAsync.RunSynchronously(task2, null, new FSharpOption<CancellationToken>(token));
       }
     }
 
@@ -110,11 +110,12 @@ namespace Renranex.Lib
           beforeDownload.Invoke((Unit)null);
           // When resuming, only a 206 response is accepted; any other status means the server sent
           // the whole file, which would corrupt a resumed part.
-          return isDownloadingPartialContent 
+          // The response is disposed once it has been handled, whatever the outcome.
+          return computationExpression.Using<HttpResponseMessage, string>(resp2, FSharpFunc<HttpResponseMessage, FSharpAsync<string>>.FromConverter(_ => isDownloadingPartialContent 
             ? (resp2.StatusCode == System.Net.HttpStatusCode.PartialContent 
                 ? Download.ProcessResponse(link, saveFile, resp2) 
                 : computationExpression.Return<string>("server does not support resume")) 
-            : Download.ProcessResponse(link, saveFile, resp2);
+            : Download.ProcessResponse(link, saveFile, resp2)));
         }))));
     }  // downloadToFile
 
