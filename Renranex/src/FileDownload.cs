@@ -592,7 +592,7 @@ namespace Renranex
             if (MessageBox.Show("Are you sure you want to delete this file?", "Please confirm", MessageBoxButton.YesNo, MessageBoxImage.Hand)
                         == MessageBoxResult.Yes)
             {
-                DownloadInfo2.deleteFromDb(this);
+                DownloadInfoModule.deleteFromDb(this);
                 this.DeleteFile();
             }
         }
@@ -654,9 +654,9 @@ namespace Renranex
             string filePathForUser = downloadInfo.TargetFileForUser;
 
             var tokenSource = new CancellationTokenSource();
-            var link = Anchor.toLink2(downloadInfo.Url, ActualFile, tokenSource, tokenSource.Token);
+            var link = Anchor.toLink(downloadInfo.Url, ActualFile, tokenSource, tokenSource.Token);
             this.downloadInfo = link.Download;
-            // The new download gets new default paths from toLink2, so the original paths are
+            // The new download gets new default paths from toLink, so the original paths are
             // copied back so that it continues the same files.
             this.downloadInfo.TargetFileForUser = filePathForUser;
             this.downloadInfo.TargetFile = filePath;

@@ -113,7 +113,7 @@ namespace Renranex
                     var icon = FileContent.getIcon(head.FileName);
                     // The same token source covers the HEAD request, the link and the download, so
                     // cancelling it stops all three.
-                    var link = Anchor.toLink2(DownloadUrl, head.FileName, tokenSource, tokenSource.Token);
+                    var link = Anchor.toLink(DownloadUrl, head.FileName, tokenSource, tokenSource.Token);
 
                     if (link != null)
                     {

@@ -39,7 +39,7 @@ namespace Renranex.Tests
         private static async Task<(ILink link, string[] errors)> DownloadInParts(string url, string userFolder)
         {
             var cts = new CancellationTokenSource();
-            var link = Anchor.toLink2(url, Path.GetFileName(url), cts, cts.Token);
+            var link = Anchor.toLink(url, Path.GetFileName(url), cts, cts.Token);
             var head = ParallelDownload.validateHttpHeadIdForFile(await Html.sendHttpHeadAsync(url, cts.Token), url);
             Assert.True(head.IsValid, head.Error);
             ParallelDownload.setupDownload(Path.Combine(userFolder, head.FileName), link.Download, head.FileName);
@@ -49,7 +49,7 @@ namespace Renranex.Tests
                 Download.downloadFileSection<object>(partFiles[i], partLinks[i], null, range.From + partLinks[i].Download.DownloadedSize, range.To, Nothing(), true, cts, cts.Token), null, null)));
             if (errors.All(string.IsNullOrEmpty))
             {
-                DownloadInfo2.stop(link.Download);
+                DownloadInfoModule.stop(link.Download);
                 ParallelDownload.mergeFile(targetFile, partFiles);
                 ParallelDownload.moveToUserFolder(link.Download);
             }
@@ -103,7 +103,7 @@ namespace Renranex.Tests
             using var server = new WebServer(site, ranges: false);
             var cts = new CancellationTokenSource();
             var head = await Html.sendHttpHeadAsync(server.Url + "whole.bin", cts.Token);
-            var link = Anchor.toLink2(server.Url + "whole.bin", "whole.bin", cts, cts.Token);
+            var link = Anchor.toLink(server.Url + "whole.bin", "whole.bin", cts, cts.Token);
             var partFile = Path.Combine(TestEnv.NewFolder("parts"), "whole.bin_part2");
 
             var error = await FSharpAsync.StartAsTask(Download.downloadFileSection<object>(partFile, link, null, 5_000L, 9_999L, Nothing(), true, cts, cts.Token), null, null);
@@ -119,7 +119,7 @@ namespace Renranex.Tests
             var site = TestEnv.NewFolder("files");
             var bytes = NewFile(site, "big.bin", 4_000_000);
             using var server = new WebServer(site);
-            var link = Anchor.toLink2(server.Url + "big.bin", "big.bin", new CancellationTokenSource(), CancellationToken.None);
+            var link = Anchor.toLink(server.Url + "big.bin", "big.bin", new CancellationTokenSource(), CancellationToken.None);
             var target = Path.Combine(TestEnv.NewFolder("whole"), "big.bin");
             using var client = new System.Net.Http.HttpClient();
             using var resp = await client.GetAsync(link.Url, System.Net.Http.HttpCompletionOption.ResponseHeadersRead);
@@ -150,7 +150,7 @@ namespace Renranex.Tests
             {
                 Download.saveNewFile(part, link, uri, input, cts.Token);
             }
-            DownloadInfo2.stop(link.Download);
+            DownloadInfoModule.stop(link.Download);
             ParallelDownload.mergeFile(link.Download.TargetFile, new[] { part });
             ParallelDownload.moveToUserFolder(link.Download);
 
@@ -170,9 +170,9 @@ namespace Renranex.Tests
             };
             info.DownloadSchedule.StartTime = new DateTime(2026, 1, 2, 3, 4, 5);
 
-            DownloadInfo2.saveToDb(info);
-            DownloadInfo2.stop(info);
-            var saved = DownloadInfo2.getDownloads().Single(d => d.Url == info.Url);
+            DownloadInfoModule.saveToDb(info);
+            DownloadInfoModule.stop(info);
+            var saved = DownloadInfoModule.getDownloads().Single(d => d.Url == info.Url);
 
             Assert.Equal(info.TargetFile, saved.TargetFile);
             Assert.Equal("/home/user/list.iso", saved.TargetFileForUser);
@@ -181,8 +181,8 @@ namespace Renranex.Tests
             Assert.True(saved.IsScheduled);
             Assert.Equal(info.DownloadSchedule.StartTime, saved.DownloadSchedule.StartTime);
 
-            DownloadInfo2.deleteFromDb(saved);
-            Assert.DoesNotContain(DownloadInfo2.getDownloads(), d => d.Url == info.Url);
+            DownloadInfoModule.deleteFromDb(saved);
+            Assert.DoesNotContain(DownloadInfoModule.getDownloads(), d => d.Url == info.Url);
         }
 
         [Fact]
@@ -225,7 +225,7 @@ namespace Renranex.Tests
             File.WriteAllText(part.TargetFile, "half");
 
             ParallelDownload.manualStop(info);
-            DownloadInfo2.interrupt(info);
+            DownloadInfoModule.interrupt(info);
 
             Assert.True(info.CancelSource.IsCancellationRequested);
             Assert.Equal(DownloadStatus.ManuallyStopped, info.DownloadStatus);

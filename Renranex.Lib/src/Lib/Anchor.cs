@@ -26,7 +26,7 @@ namespace Renranex.Lib
         /// A file link for url named after partFile, cancelled through tokenSource; it fails for a
         /// url that is not absolute.
         /// </summary>
-        public static Pass<ILink> toLink3(string url, string partFile, CancellationTokenSource tokenSource, CancellationToken token)
+        public static Pass<ILink> tryToLink(string url, string partFile, CancellationTokenSource tokenSource, CancellationToken token)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
                 return Pass<ILink>.NewFail("Invalid url : " + url);
@@ -37,11 +37,11 @@ namespace Renranex.Lib
         }
 
         /// <summary>
-        /// As toLink3, with null for an invalid url.
+        /// As tryToLink, with null for an invalid url.
         /// </summary>
-        public static ILink toLink2(string url, string fileName, CancellationTokenSource tokenSource, CancellationToken token)
+        public static ILink toLink(string url, string fileName, CancellationTokenSource tokenSource, CancellationToken token)
         {
-            return toLink3(url, fileName, tokenSource, token) is Pass<ILink>.Success link ? link.item : null;
+            return tryToLink(url, fileName, tokenSource, token) is Pass<ILink>.Success link ? link.item : null;
         }
     }
 }

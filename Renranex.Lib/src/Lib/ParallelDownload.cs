@@ -102,7 +102,7 @@ namespace Renranex.Lib
         {
             if (info.CancelSource != null)
                 info.CancelSource.Cancel();
-            DownloadInfo2.finish(info, DownloadStatus.ManuallyStopped);
+            DownloadInfoModule.finish(info, DownloadStatus.ManuallyStopped);
             onDownloadNotCompleted(info);
         }
 
@@ -136,7 +136,7 @@ namespace Renranex.Lib
                 IRange range = pairs[index].Item2;
                 string p = pairs[index].Item1;
 
-                var pass = Anchor.toLink3(link.Url, p, tokenSource, token);
+                var pass = Anchor.tryToLink(link.Url, p, tokenSource, token);
                 if (pass is Pass<ILink>.Fail)
                 {
                     Pass<ILink>.Fail data = (Pass<ILink>.Fail)pass;
@@ -268,7 +268,7 @@ namespace Renranex.Lib
                         if (downloadedSize >= (long)head2.FileSize)
                         {
                             IDownloadInfo info = link.Download;
-                            DownloadInfo2.stop(info);
+                            DownloadInfoModule.stop(info);
                             mergeFile(targetFile, partFiles);
                             moveToUserFolder(info);
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return("");
@@ -343,7 +343,7 @@ namespace Renranex.Lib
                             if (string.IsNullOrWhiteSpace(err))
                             {
                                 IDownloadInfo info = link.Download;
-                                DownloadInfo2.stop(info);
+                                DownloadInfoModule.stop(info);
                                 mergeFile(targetFile, partFiles);
                                 moveToUserFolder(info);
                                 FSharpAsyncFirst = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
@@ -352,7 +352,7 @@ namespace Renranex.Lib
                             {
                                 // On failure the part files are left in place. A later resume can
                                 // count their sizes and continue each range.
-                                DownloadInfo2.interrupt(link.Download);
+                                DownloadInfoModule.interrupt(link.Download);
                                 FSharpAsyncFirst = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                             }
 
@@ -409,7 +409,7 @@ namespace Renranex.Lib
                             IDownloadInfo info = link.Download;
                             var mergeTargetFile = link.Download.TargetFile;
                             string[] parts2 = new string[] { partFiles[0] };
-                            DownloadInfo2.stop(info);
+                            DownloadInfoModule.stop(info);
                             mergeFile(mergeTargetFile, parts2);
                             moveToUserFolder(info);
 

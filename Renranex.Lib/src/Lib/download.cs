@@ -8,7 +8,6 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
 using Renranex.IO;
 using System.Collections.Generic;
-using DownloadInfo = Renranex.Lib.DownloadInfo2;
 
 namespace Renranex.Lib
 {
@@ -65,7 +64,7 @@ namespace Renranex.Lib
               saveFile.Invoke(requestUri).Invoke(_arg2);
               // Marks the download stopped only after saveFile returns, so the state changes only
               // once the body has been written.
-              DownloadInfo2.stop(link.Download);
+              DownloadInfoModule.stop(link.Download);
               return computationExpression.Return<string>("");
             }));
           })),
@@ -76,7 +75,7 @@ namespace Renranex.Lib
             if (_arg3 is OperationCanceledException)
               return computationExpression.Return<string>("downloading was cancelled");
             var task = Log.error(_arg3);
-            DownloadInfo2.interrupt(link.Download);
+            DownloadInfoModule.interrupt(link.Download);
             return computationExpression.Return<string>(_arg3.Message);
           }))));
     }

@@ -77,7 +77,7 @@ namespace Renranex.Downloads
         {
             // Restores saved downloads through OnNewDownload; entries whose target file is already
             // in the list are skipped.
-            DownloadInfo[] allDownloads = DownloadInfo2.getDownloads();
+            DownloadInfo[] allDownloads = DownloadInfoModule.getDownloads();
             foreach (DownloadInfo downloadInfo in allDownloads)
             {
                 IDownloadInfo info = (IDownloadInfo)downloadInfo;
@@ -109,7 +109,7 @@ namespace Renranex.Downloads
             // collection would throw.
             foreach (FileDownload allDownload in this.AllDownloads.Where<FileDownload>((Func<FileDownload, bool>)(f => f.IsDownloaded)).ToList<FileDownload>())
             {
-                DownloadInfo2.deleteFromDb((IDownloadInfo)allDownload);
+                DownloadInfoModule.deleteFromDb((IDownloadInfo)allDownload);
                 this.AllDownloads.Remove(allDownload);
             }
         }
@@ -123,7 +123,7 @@ namespace Renranex.Downloads
             if (existingDownload != null)
                 return;
 
-            DownloadInfo2.saveToDb(msg.DownloadInfo);
+            DownloadInfoModule.saveToDb(msg.DownloadInfo);
             FileDownload download = new FileDownload(msg, (Action<FileDownload>)(d => this.AllDownloads.Remove(d)));
             // Newest first: inserted at index 0.
             this.AllDownloads.Insert(0, download);

@@ -496,7 +496,7 @@ namespace Renranex.OpenDirectory
             catch (System.Exception e)
             {
                 cancelToken.Cancel();
-                DownloadInfo2.stop(item.Download);
+                DownloadInfoModule.stop(item.Download);
                 await Log.error(e.Message);
             }
             finally

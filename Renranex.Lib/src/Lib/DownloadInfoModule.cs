@@ -9,7 +9,7 @@ namespace Renranex.Lib
     /// The module of DownloadInfo: the end of a transfer and the saved download list.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class DownloadInfo2
+    public static class DownloadInfoModule
     {
         /// <summary>
         /// The transfer has finished.
