@@ -79,14 +79,14 @@ namespace Renranex.Lib
 					{
 						// The link is rebuilt from the host with its port and the item's full path; user
 						// details in the parent URL are not carried over.
-						var str = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
+						var url = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
 						// The filters are checked against the unescaped local path, while the
 						// stored link keeps the formatted string.
-						var str0 = new Uri(str).LocalPath;
+						var localPath = new Uri(url).LocalPath;
 						Console.WriteLine(item.Name);
-						if (Anchor.isValidHref(str0, item.Name, req.Filters))
+						if (Anchor.isValidHref(localPath, item.Name, req.Filters))
 						{
-							ILink targetFile = new Link(str, item.Name, true, "ftp/file");
+							ILink targetFile = new Link(url, item.Name, true, "ftp/file");
 							// Size is copied to both the content length and the expected download
 							// size.
 							targetFile.ContentLength = item.Size;
@@ -101,11 +101,11 @@ namespace Renranex.Lib
 					}
 					case FtpFileSystemObjectType.Directory:
 					{
-						var str = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
-						var str0 = new Uri(str).LocalPath;
-						if (Anchor.isValidHref(str0, item.Name, req.Filters))
+						var url = String.Format("ftp://{0}{1}", uri.Authority, item.FullName);
+						var localPath = new Uri(url).LocalPath;
+						if (Anchor.isValidHref(localPath, item.Name, req.Filters))
 						{
-							ILink directory = new Link(str, item.Name, false, "ftp/file");
+							ILink directory = new Link(url, item.Name, false, "ftp/file");
 							directory.CancelSource = req.TokenSource;
 							CrawlResult.tryAddLink(validLinks, req.TargetCollection, Pass<ILink>.NewPass(directory), new NoOpFileHandler());
 							return DefaultAsyncBuilder.Zero();

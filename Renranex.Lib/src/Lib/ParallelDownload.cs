@@ -134,23 +134,21 @@ namespace Renranex.Lib
             for (int index = 0; index < pairs.Length; index++)
             {
                 IRange range = pairs[index].Item2;
-                string p = pairs[index].Item1;
+                string partFile = pairs[index].Item1;
 
-                var pass = Anchor.tryToLink(link.Url, p, tokenSource, token);
+                var pass = Anchor.tryToLink(link.Url, partFile, tokenSource, token);
                 if (pass is Pass<ILink>.Fail)
                 {
-                    Pass<ILink>.Fail data = (Pass<ILink>.Fail)pass;
-                    string err = data.item;
-                    Log.warn(err);
+                    Pass<ILink>.Fail fail = (Pass<ILink>.Fail)pass;
+                    Log.warn(fail.item);
                     candidates[index] = new Tuple<ILink, bool>(null, false);
                 }
                 else
                 {
-                    Pass<ILink>.Success data = (Pass<ILink>.Success)pass;
-                    ILink partLink = data.item;
-                    partLink.Name = Path.GetFileName(p);
-                    partLink.Download.TargetFile = p;
-                    partLink.Download.DownloadedSize = ParallelDownload.getFileSize(p);
+                    ILink partLink = ((Pass<ILink>.Success)pass).item;
+                    partLink.Name = Path.GetFileName(partFile);
+                    partLink.Download.TargetFile = partFile;
+                    partLink.Download.DownloadedSize = ParallelDownload.getFileSize(partFile);
                     // ExpectedSize is To minus From, with no +1. Progress for a part therefore
                     // compares against that difference.
                     partLink.Download.ExpectedSize = range.To - range.From;
@@ -164,28 +162,28 @@ namespace Renranex.Lib
                 }
             }
 
-            ILink[] source = ArrayModule.Choose<Tuple<ILink, bool>, ILink>(FSharpFunc<Tuple<ILink, bool>, FSharpOption<ILink>>.FromConverter(_arg3 =>
+            ILink[] partLinks = ArrayModule.Choose<Tuple<ILink, bool>, ILink>(FSharpFunc<Tuple<ILink, bool>, FSharpOption<ILink>>.FromConverter(candidate =>
             {
-                if (_arg3.Item2)
-                    return FSharpOption<ILink>.Some(_arg3.Item1);
+                if (candidate.Item2)
+                    return FSharpOption<ILink>.Some(candidate.Item1);
 
                 return null;
             }), candidates);
 
-            return new Tuple<IRange[], string[], ILink[]>(parts, partFiles, source);
+            return new Tuple<IRange[], string[], ILink[]>(parts, partFiles, partLinks);
         }
 
-        internal static void setupDownload(string targetFile, IDownloadInfo info, string fileNameFromWebSite2)
+        internal static void setupDownload(string targetFile, IDownloadInfo info, string fileNameFromWebSite)
         {
             // The site-supplied name is URL-decoded and then cut to its file-name component, so an
             // encoded path in it cannot point outside the target folder.
-            var _fileName = Path.GetFileName(HttpUtility.UrlDecode(fileNameFromWebSite2));
+            var fileName = Path.GetFileName(HttpUtility.UrlDecode(fileNameFromWebSite));
             // This runs only when no user target has been set yet. A resumed download keeps its
             // earlier user path and its working file under AppData.
             if (string.IsNullOrWhiteSpace(info.TargetFileForUser))
             {
                 var targetFolder = Path.GetDirectoryName(targetFile);
-                info.TargetFileForUser = Download.getTargetFilename(Path.Combine(targetFolder, _fileName));
+                info.TargetFileForUser = Download.getTargetFilename(Path.Combine(targetFolder, fileName));
 
                 var hostName = new Uri(info.Url).Host;
                 // Working files go in a per-host folder under AppData. Only the finished file is
@@ -231,20 +229,20 @@ namespace Renranex.Lib
                 return origHead;
         }
 
-        internal static Task<string> downloadFromHttp(string targetFile2, ILink link, BitmapSource icon, CancellationTokenSource tokenSource, CancellationToken token)
+        internal static Task<string> downloadFromHttp(string userTargetFile, ILink link, BitmapSource icon, CancellationTokenSource tokenSource, CancellationToken token)
         {
             FSharpAsync<string> asyncResult = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar =>
             {
                 Log.info("Downloading " + link.Url);
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<IHttpHead, string>(FSharpAsync.AwaitTask<IHttpHead>(Renranex.Lib.Html.sendHttpHeadAsync(link.Url, token)), FSharpFunc<IHttpHead, FSharpAsync<string>>.FromConverter(_arg1 =>
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<IHttpHead, string>(FSharpAsync.AwaitTask<IHttpHead>(Renranex.Lib.Html.sendHttpHeadAsync(link.Url, token)), FSharpFunc<IHttpHead, FSharpAsync<string>>.FromConverter(origHead =>
                 {
-                    var head2 = validateHttpHeadIdForFile(_arg1, link.Url);
+                    var head = validateHttpHeadIdForFile(origHead, link.Url);
 
-                    if (head2.IsValid)
+                    if (head.IsValid)
                     {
-                        setupDownload(targetFile2, link.Download, head2.FileName);
+                        setupDownload(userTargetFile, link.Download, head.FileName);
                         string targetFile = link.Download.TargetFile;
-                        Tuple<IRange[], string[], ILink[]> tuple = getFileParts(targetFile, head2, link, tokenSource, token);
+                        Tuple<IRange[], string[], ILink[]> tuple = getFileParts(targetFile, head, link, tokenSource, token);
                         IRange[] parts = tuple.Item1;
                         ILink[] partLinks = tuple.Item3;
                         string[] partFiles = tuple.Item2;
@@ -253,7 +251,7 @@ namespace Renranex.Lib
                             throw new ArgumentNullException("array");
                         // With no known size there are no ranges to fetch, so the plain
                         // single-stream download takes over, as for a server without ranges.
-                        if (head2.FileSize == null)
+                        if (head.FileSize == null)
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return("the file size is unknown, so the server does not support resume");
 
                         long downloadedSize = 0L;
@@ -265,7 +263,7 @@ namespace Renranex.Lib
                         }
                         // When the part files already hold at least the full size, this goes
                         // straight to merge and move without a network transfer.
-                        if (downloadedSize >= (long)head2.FileSize)
+                        if (downloadedSize >= (long)head.FileSize)
                         {
                             IDownloadInfo info = link.Download;
                             DownloadInfoModule.stop(info);
@@ -273,44 +271,42 @@ namespace Renranex.Lib
                             moveToUserFolder(info);
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return("");
                         }
-                        var asyncBuilder = ExtraTopLevelOperators.DefaultAsyncBuilder;
                         System.Timers.Timer timer = new System.Timers.Timer();
                         timer.AutoReset = true;
                         timer.Interval = 500.0;
-                        System.Timers.Timer timer2 = timer;
-                        return asyncBuilder.Using<System.Timers.Timer, string>(timer2, FSharpFunc<System.Timers.Timer, FSharpAsync<string>>.FromConverter(_arg2 =>
+                        return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<System.Timers.Timer, string>(timer, FSharpFunc<System.Timers.Timer, FSharpAsync<string>>.FromConverter(progressTimer =>
                         {
                             // The handler runs on a timer thread every 500 ms. It recomputes the
                             // total from the parts rather than adding to it, so a tick that
                             // overlaps another only republishes a fresh sum.
-                            _arg2.Elapsed += (sender, arg) =>
+                            progressTimer.Elapsed += (sender, arg) =>
                             {
                                 if (partLinks == null)
                                     throw new ArgumentNullException("array");
 
-                                long downloadedSize2 = 0L;
-                                int index2 = 0;
-                                while (index2 < partLinks.Length)
+                                long currentSize = 0L;
+                                int partIndex = 0;
+                                while (partIndex < partLinks.Length)
                                 {
-                                    checked { downloadedSize2 += partLinks[index2].Download.DownloadedSize; }
-                                    checked { ++index2; }
+                                    checked { currentSize += partLinks[partIndex].Download.DownloadedSize; }
+                                    checked { ++partIndex; }
                                 }
-                                link.Download.DownloadedSize = downloadedSize2;
+                                link.Download.DownloadedSize = currentSize;
                             };
 
-                            _arg2.Start();
-                            Tuple<string, ILink, IRange>[] foo = ArrayModule.Zip3<string, ILink, IRange>(partFiles, partLinks, parts);
+                            progressTimer.Start();
+                            Tuple<string, ILink, IRange>[] partJobs = ArrayModule.Zip3<string, ILink, IRange>(partFiles, partLinks, parts);
                             Download.publishDownload(link.Download, icon, token);
-                            link.Download.ExpectedSize = (long)head2.FileSize;
+                            link.Download.ExpectedSize = (long)head.FileSize;
 
-                            FSharpAsync<string>[] partDownloads = new FSharpAsync<string>[foo.Length];
-                            for (int index3 = 0; index3 < foo.Length; index3++)
+                            FSharpAsync<string>[] partDownloads = new FSharpAsync<string>[partJobs.Length];
+                            for (int partIndex = 0; partIndex < partJobs.Length; partIndex++)
                             {
-                                Tuple<string, ILink, IRange> tupledArg1 = foo[index3];
-                                IRange range = tupledArg1.Item3;
-                                ILink partLink = tupledArg1.Item2;
-                                string partFile = tupledArg1.Item1;
-                                partDownloads[index3] = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar2 =>
+                                Tuple<string, ILink, IRange> partJob = partJobs[partIndex];
+                                IRange range = partJob.Item3;
+                                ILink partLink = partJob.Item2;
+                                string partFile = partJob.Item1;
+                                partDownloads[partIndex] = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar2 =>
                                 {
                                     // Each part resumes at its range start plus the bytes already
                                     // on disk. For example, range 1000–1999 with 300 bytes saved
@@ -329,34 +325,32 @@ namespace Renranex.Lib
                             // This blocks inside the async workflow until every part finishes. The
                             // timer is stopped only afterwards, so progress keeps updating for the
                             // whole transfer.
-                            string[] arg2 = FSharpAsync.RunSynchronously<string[]>(FSharpAsync.Parallel<string>(partDownloads), (FSharpOption<int>)null, (FSharpOption<CancellationToken>)null);
-                            _arg2.Stop();
+                            string[] partResults = FSharpAsync.RunSynchronously<string[]>(FSharpAsync.Parallel<string>(partDownloads), null, null);
+                            progressTimer.Stop();
 
                             // Each part returns an empty string on success. After joining and
                             // trimming, any non-blank text means at least one part failed, and
                             // then nothing is merged.
-                            string err = string.Join("\r\n", arg2).Trim();
+                            string err = string.Join("\r\n", partResults).Trim();
 
-                            var asyncBuilderB = ExtraTopLevelOperators.DefaultAsyncBuilder;
-                            
-                            FSharpAsync<Unit> FSharpAsyncFirst;
+                            FSharpAsync<Unit> finish;
                             if (string.IsNullOrWhiteSpace(err))
                             {
                                 IDownloadInfo info = link.Download;
                                 DownloadInfoModule.stop(info);
                                 mergeFile(targetFile, partFiles);
                                 moveToUserFolder(info);
-                                FSharpAsyncFirst = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
+                                finish = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                             }
                             else
                             {
                                 // On failure the part files are left in place. A later resume can
                                 // count their sizes and continue each range.
                                 DownloadInfoModule.interrupt(link.Download);
-                                FSharpAsyncFirst = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
+                                finish = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                             }
 
-                            return asyncBuilderB.Combine<string>(FSharpAsyncFirst, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar4 =>
+                            return ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<string>(finish, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar4 =>
                             {
                                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<string>(err);
                             })));
@@ -365,11 +359,11 @@ namespace Renranex.Lib
 
                     // This is reached for an invalid head and returns its Error. For
                     // NonFileHttpHead that is the "does not point to file" message.
-                    return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<string>(head2.Error);
+                    return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<string>(head.Error);
                 }));
             }));
             
-            return FSharpAsync.StartAsTask<string>(asyncResult, (FSharpOption<TaskCreationOptions>)null, (FSharpOption<CancellationToken>)null);
+            return FSharpAsync.StartAsTask<string>(asyncResult, null, null);
         }
 
         internal static FSharpAsync<string> downloadFromFtp(string targetFile, ILink link, BitmapSource icon, CancellationTokenSource tokenSource, CancellationToken token)
@@ -378,14 +372,13 @@ namespace Renranex.Lib
             {
                 // Any exception from connecting, reading or merging is turned into its message as
                 // the result, so callers see a failure the same way as on the HTTP path.
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.TryWith<string>(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(p1 =>
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.TryWith<string>(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar =>
                 {
                     setupDownload(targetFile, link.Download, Path.GetFileName(link.Download.TargetFile));
 
                     var uri = new Uri(link.Url);
 
-                    var foo = FtpCon.create(link.Url);
-                    return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<FtpClient, string>(foo, FSharpFunc<FtpClient, FSharpAsync<string>>.FromConverter(ftpClient =>
+                    return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<FtpClient, string>(FtpCon.create(link.Url), FSharpFunc<FtpClient, FSharpAsync<string>>.FromConverter(ftpClient =>
                     {
                         var path = HttpUtility.UrlDecode(uri.PathAndQuery);
                         var fileNameWithExt = Path.GetFileName(targetFile);
@@ -408,9 +401,8 @@ namespace Renranex.Lib
 
                             IDownloadInfo info = link.Download;
                             var mergeTargetFile = link.Download.TargetFile;
-                            string[] parts2 = new string[] { partFiles[0] };
                             DownloadInfoModule.stop(info);
-                            mergeFile(mergeTargetFile, parts2);
+                            mergeFile(mergeTargetFile, new string[] { partFiles[0] });
                             moveToUserFolder(info);
 
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<string>("");
@@ -451,7 +443,7 @@ namespace Renranex.Lib
                 }));
             }));
 
-            return FSharpAsync.StartAsTask<string>(asyncResult, (FSharpOption<TaskCreationOptions>)null, (FSharpOption<CancellationToken>)null);
+            return FSharpAsync.StartAsTask<string>(asyncResult, null, null);
         }
 
         internal static void onDownloadNotCompleted(IDownloadInfo info)

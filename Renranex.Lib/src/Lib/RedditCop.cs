@@ -74,7 +74,7 @@ namespace Renranex.Lib
                     // Setting the rate-limit mode on WebAgent is a static setting, so it affects
                     // every client in the process, not just this one.
                     RedditSharp.WebAgent.RateLimit = RedditSharp.WebAgent.RateLimitMode.Burst;
-                    RedditSharp.Reddit r = new RedditSharp.Reddit((RedditSharp.IWebAgent)(object)agent);
+                    RedditSharp.Reddit r = new RedditSharp.Reddit(agent);
                     RedditCop.RedditRef.contents = new RedditCop.RedditHandle(agent, r);
                     return RedditCop.RedditRef.contents;
                 }
@@ -400,7 +400,7 @@ namespace Renranex.Lib
                 FSharpRef<int> counter = new FSharpRef<int>(1);
                 // The loop walks the whole Posts listing, with no skip or take, and the done step
                 // runs only after every post has been handled.
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(writer, FSharpFunc<StreamWriter, FSharpAsync<Unit>>.FromConverter(_ => ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.For<Post>((IEnumerable<Post>)this.subreddit.Posts, new RedditCop.PostWriter(writer, counter)), ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new RedditCop.DoneMessagePrinter(writer)))));
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(writer, FSharpFunc<StreamWriter, FSharpAsync<Unit>>.FromConverter(_ => ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.For<Post>(this.subreddit.Posts, new RedditCop.PostWriter(writer, counter)), ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new RedditCop.DoneMessagePrinter(writer)))));
             }
         }
 

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 
-using print = System.Console;
 using Microsoft.FSharp.Control;
 using Renranex.IO;
 
@@ -21,7 +20,7 @@ namespace Renranex.Lib
                 // Running the delayed builder synchronously only evaluates CrawlByUrlPrefix. The
                 // crawl method is called here, and the returned async merely awaits its task.
                 var delayed = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpAsync<ICrawlResult>>(new CrawlByUrlPrefix(url, req));
-                return FSharpAsync.RunSynchronously<FSharpAsync<ICrawlResult>>(delayed, (FSharpOption<int>) null, (FSharpOption<System.Threading.CancellationToken>) null);
+                return FSharpAsync.RunSynchronously<FSharpAsync<ICrawlResult>>(delayed, null, null);
         }
 
         public static System.Threading.Tasks.Task<Unit> populate()
@@ -29,7 +28,7 @@ namespace Renranex.Lib
                 // The file is read when the task runs, so a missing list faults the task rather
                 // than throwing from populate.
                 var delayed = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new LinkListLoader());
-                return FSharpAsync.StartAsTask<Unit>(delayed, (FSharpOption<System.Threading.Tasks.TaskCreationOptions>) null, (FSharpOption<System.Threading.CancellationToken>) null);
+                return FSharpAsync.StartAsTask<Unit>(delayed, null, null);
         }
 
         private sealed class CrawlByUrlPrefix : FSharpFunc<Unit, FSharpAsync<FSharpAsync<ICrawlResult>>>
@@ -102,7 +101,7 @@ namespace Renranex.Lib
                 {
                         // The crawl result itself is unused; the links come from the collection
                         // the crawler filled.
-                        string json = JsonConvert.SerializeObject((object) source);
+                        string json = JsonConvert.SerializeObject(source);
                         // Every site is appended to one results file beside the list.
                         string resultsFile = Path.Combine(AppData.path, "TheGreatList.results.txt");
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Using<StreamWriter, Unit>(File.AppendText(resultsFile), new ContentFileWriter(url, json));
@@ -120,7 +119,7 @@ namespace Renranex.Lib
 
                 public override FSharpAsync<Unit> Invoke(Unit unitVar)
                 {
-                        print.WriteLine("Spider " + url);
+                        Console.WriteLine("Spider " + url);
                         var cts = new System.Threading.CancellationTokenSource();
                         var source = new ObservableCollection<ILink>();
                         // ".*" lets every link through, and a fresh token source and collection

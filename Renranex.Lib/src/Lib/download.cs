@@ -22,23 +22,23 @@ namespace Renranex.Lib
       FileStream fs,
       CancellationToken token,
       byte[] buffer,
-      ILink link2)
+      ILink link)
     {
       while (true)
       {
         token.ThrowIfCancellationRequested();
-        var task = FSharpAsync.AwaitTask(contentStream.ReadAsync(buffer, 0, buffer.Length));
-        int num = FSharpAsync.RunSynchronously(task, null, new FSharpOption<CancellationToken>(token));
+        var read = FSharpAsync.AwaitTask(contentStream.ReadAsync(buffer, 0, buffer.Length));
+        int bytesRead = FSharpAsync.RunSynchronously(read, null, new FSharpOption<CancellationToken>(token));
         // The count is added before the end test, so the final zero-byte read adds nothing and
         // DownloadedSize always equals the bytes read so far.
-        link2.Download.DownloadedSize += Convert.ToInt64(num);
+        link.Download.DownloadedSize += Convert.ToInt64(bytesRead);
         // A read of zero or fewer bytes marks the end of the stream and is the only normal exit
         // from the loop.
-        if (num <= 0)
+        if (bytesRead <= 0)
           break;
         token.ThrowIfCancellationRequested();
-        var task2 = FSharpAsync.AwaitTask(fs.WriteAsync(buffer, 0, num));
-        FSharpAsync.RunSynchronously(task2, null, new FSharpOption<CancellationToken>(token));
+        var write = FSharpAsync.AwaitTask(fs.WriteAsync(buffer, 0, bytesRead));
+        FSharpAsync.RunSynchronously(write, null, new FSharpOption<CancellationToken>(token));
       }
     }
 
@@ -49,7 +49,7 @@ namespace Renranex.Lib
     internal static FSharpAsync<string> ProcessResponse(
       ILink link,
       FSharpFunc<Uri, FSharpFunc<Stream, Unit>> saveFile,
-      HttpResponseMessage resp2
+      HttpResponseMessage resp
       )
     {
       var computationExpression = ExtraTopLevelOperators.DefaultAsyncBuilder;
@@ -58,25 +58,25 @@ namespace Renranex.Lib
         computationExpression.TryWith<string>(
           computationExpression.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar2 =>
           {
-            Uri requestUri = resp2.RequestMessage.RequestUri;
-            return computationExpression.Bind<Stream, string>(FSharpAsync.AwaitTask(resp2.Content.ReadAsStreamAsync()), FSharpFunc<Stream, FSharpAsync<string>>.FromConverter(_arg2 =>
+            Uri requestUri = resp.RequestMessage.RequestUri;
+            return computationExpression.Bind<Stream, string>(FSharpAsync.AwaitTask(resp.Content.ReadAsStreamAsync()), FSharpFunc<Stream, FSharpAsync<string>>.FromConverter(content =>
             {
-              saveFile.Invoke(requestUri).Invoke(_arg2);
+              saveFile.Invoke(requestUri).Invoke(content);
               // Marks the download stopped only after saveFile returns, so the state changes only
               // once the body has been written.
               DownloadInfoModule.stop(link.Download);
               return computationExpression.Return<string>("");
             }));
           })),
-          FSharpFunc<Exception, FSharpAsync<string>>.FromConverter(_arg3 =>
+          FSharpFunc<Exception, FSharpAsync<string>>.FromConverter(ex =>
           {
             // Cancellation is reported without logging and without interrupting the download
             // state.
-            if (_arg3 is OperationCanceledException)
+            if (ex is OperationCanceledException)
               return computationExpression.Return<string>("downloading was cancelled");
-            var task = Log.error(_arg3);
+            Log.error(ex);
             DownloadInfoModule.interrupt(link.Download);
-            return computationExpression.Return<string>(_arg3.Message);
+            return computationExpression.Return<string>(ex.Message);
           }))));
     }
 
@@ -97,34 +97,33 @@ namespace Renranex.Lib
       var computationExpression = ExtraTopLevelOperators.DefaultAsyncBuilder;
       return computationExpression.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter
       (unitVar => computationExpression.Bind<Pass<HttpResponseMessage>, string>(Html.sendGet(link.Url, HttpCompletionOption.ResponseHeadersRead, fromRange, toRange),
-        FSharpFunc<Pass<HttpResponseMessage>, FSharpAsync<string>>.FromConverter(_arg1 =>
+        FSharpFunc<Pass<HttpResponseMessage>, FSharpAsync<string>>.FromConverter(response =>
         {
           Pass<HttpResponseMessage>.Fail fail;
-          if ((fail = (object)_arg1 as Pass<HttpResponseMessage>.Fail) != null)
+          if ((fail = response as Pass<HttpResponseMessage>.Fail) != null)
             return computationExpression.Return<string>(fail.item);
-          Pass<HttpResponseMessage>.Success pass = (Pass<HttpResponseMessage>.Success)(object)_arg1;
-          HttpResponseMessage resp2 = pass.item;
+          HttpResponseMessage resp = ((Pass<HttpResponseMessage>.Success)response).item;
           // Runs only after a successful response, so a failed request never starts the stopwatch
           // or publishes the download.
-          beforeDownload.Invoke((Unit)null);
+          beforeDownload.Invoke(null);
           // When resuming, only a 206 response is accepted; any other status means the server sent
           // the whole file, which would corrupt a resumed part.
           // The response is disposed once it has been handled, whatever the outcome.
-          return computationExpression.Using<HttpResponseMessage, string>(resp2, FSharpFunc<HttpResponseMessage, FSharpAsync<string>>.FromConverter(_ => isDownloadingPartialContent 
-            ? (resp2.StatusCode == System.Net.HttpStatusCode.PartialContent 
-                ? Download.ProcessResponse(link, saveFile, resp2) 
+          return computationExpression.Using<HttpResponseMessage, string>(resp, FSharpFunc<HttpResponseMessage, FSharpAsync<string>>.FromConverter(_ => isDownloadingPartialContent 
+            ? (resp.StatusCode == System.Net.HttpStatusCode.PartialContent 
+                ? Download.ProcessResponse(link, saveFile, resp) 
                 : computationExpression.Return<string>("server does not support resume")) 
-            : Download.ProcessResponse(link, saveFile, resp2)));
+            : Download.ProcessResponse(link, saveFile, resp)));
         }))));
     }  // downloadToFile
 
     /// <summary>
     /// The icon argument is not used in this method.
     /// </summary>
-    public static FSharpAsync<string> downloadFileSection<a>(
+    public static FSharpAsync<string> downloadFileSection<TIcon>(
             string targetFile,
             ILink link,
-            a icon,
+            TIcon icon,
             long? fromRange,
             long? toRange,
             FSharpFunc<Unit, Unit> beforeDownload,
@@ -140,7 +139,7 @@ namespace Renranex.Lib
         // range cannot be asked for.
         if (fromRange > toRange)
           return computationExpression.Return<string>("");
-        var task = Log.info("Downloading : " + targetFile);
+        Log.info("Downloading : " + targetFile);
 
         return downloadToFile(
           link,
@@ -172,7 +171,7 @@ namespace Renranex.Lib
       CancellationToken token)
     {
       INewDownload value = HubMessages.createNewDownload(download, icon, token);
-      HubF.cache.Invoke(typeof(INewDownload)).OnNext((object)value);
+      HubF.cache.Invoke(typeof(INewDownload)).OnNext(value);
     }
 
     public static Task<string> downloadFileAsync(
@@ -184,7 +183,7 @@ namespace Renranex.Lib
     {
       var computationExpression = ExtraTopLevelOperators.DefaultAsyncBuilder;
 
-      var downloadIsAsync = computationExpression.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar =>
+      var sectionDownload = computationExpression.Delay<string>(FSharpFunc<Unit, FSharpAsync<string>>.FromConverter(unitVar =>
         Download.downloadFileSection<System.Windows.Media.Imaging.BitmapSource>(
           targetFile,
           link,
@@ -209,7 +208,7 @@ namespace Renranex.Lib
 
       // The token is passed here as well, so cancelling before the work starts ends the task
       // without sending a request.
-      return FSharpAsync.StartAsTask(downloadIsAsync,
+      return FSharpAsync.StartAsTask(sectionDownload,
           new FSharpOption<TaskCreationOptions>(TaskCreationOptions.None), 
           new FSharpOption<CancellationToken>(token));
     }  // downloadFileAsync
@@ -274,16 +273,15 @@ namespace Renranex.Lib
     **/
     public static void cleanupExtraFiles(string[] activedownloads)
     {
-      IEnumerable<string> seq = Directory.GetFiles(AppData.path, "*_part*", SearchOption.AllDirectories);
-      foreach (string fullname in seq)
+      foreach (string fullname in Directory.GetFiles(AppData.path, "*_part*", SearchOption.AllDirectories))
       {
         string filename = Path.GetFileName(fullname);
         // The name up to the first "_part" must match an active download exactly, including case.
         string bare = filename.Substring(0, filename.IndexOf("_part"));
-        var qq = SeqModule
+        var activeDownload = SeqModule
                  .TryFind(FSharpFunc<string, bool>.FromConverter(n => string.Equals(n, bare)), activedownloads);
 
-        if (qq == null)
+        if (activeDownload == null)
         {
           Console.WriteLine($"deleting {fullname}");
           // A file that cannot be deleted is logged and skipped, so one locked file does not stop
@@ -294,7 +292,7 @@ namespace Renranex.Lib
           }
           catch (Exception ex)
           {
-            var task1 = Log.info(string.Format("Unable to delete {0}. {1}", filename, ex.Message));
+            Log.info(string.Format("Unable to delete {0}. {1}", filename, ex.Message));
           }
         }
       }

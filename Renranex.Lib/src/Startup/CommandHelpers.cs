@@ -22,11 +22,11 @@ namespace Renranex.Startup
 
     internal class ActionAdapter : FSharpFunc<object, Unit>
     {
-      private readonly Action action2;
+      private readonly Action action;
 
       internal ActionAdapter(Action action)
       {
-        this.action2 = action;
+        this.action = action;
       }
 
       /// <summary>
@@ -34,7 +34,7 @@ namespace Renranex.Startup
       /// </summary>
       public override Unit Invoke(object arg)
       {
-        this.action2();
+        this.action();
         // The F# unit value is represented as null, so returning null is the expected result.
         return null;
       }
@@ -50,16 +50,16 @@ namespace Renranex.Startup
 
     internal class GenericActionAdapter : FSharpFunc<object, Unit>
     {
-      private readonly Action<object> action2;
+      private readonly Action<object> action;
 
       internal GenericActionAdapter(Action<object> action)
       {
-        this.action2 = action;
+        this.action = action;
       }
 
       public override Unit Invoke(object arg)
       {
-        this.action2(arg);
+        this.action(arg);
         return null;
       }
     }
@@ -81,16 +81,16 @@ namespace Renranex.Startup
 
     internal class ObjectActionAdapter : FSharpFunc<object, Unit>
     {
-      private readonly Action<object> action2;
+      private readonly Action<object> action;
 
       internal ObjectActionAdapter(Action<object> action)
       {
-        this.action2 = action;
+        this.action = action;
       }
 
       public override Unit Invoke(object arg)
       {
-        this.action2(arg);
+        this.action(arg);
         return null;
       }
     }
