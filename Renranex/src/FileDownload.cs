@@ -51,7 +51,7 @@ namespace Renranex
             this.resumeDownloadTimer = new DispatcherTimer();
             resumeDownloadTimer.IsEnabled = false;
             resumeDownloadTimer.Interval = TimeSpan.FromMilliseconds(1000);
-            resumeDownloadTimer.Tick += async (sender2, arg) =>
+            resumeDownloadTimer.Tick += async (sender, arg) =>
             {
                 resumeDownloadTimer.Stop();
                 await this.ResumeDownload();

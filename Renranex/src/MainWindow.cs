@@ -45,7 +45,7 @@ namespace Renranex
             {
                 if (msg.Reason.HasError)
                 {
-                    var msgbox = MessageBox.Show(msg.Reason.ValidationError, "License error..", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(msg.Reason.ValidationError, "License error..", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             });
 

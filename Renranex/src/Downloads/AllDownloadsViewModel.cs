@@ -31,7 +31,7 @@ namespace Renranex.Downloads
             this.AllDownloads = new ObservableCollection<FileDownload>();
             // Keeps IsDownloadListEmpty in step after every add or remove; it starts true to match
             // the empty collection.
-            this.AllDownloads.CollectionChanged += (NotifyCollectionChangedEventHandler)((sender, arg) => this.IsDownloadListEmpty = !this.AllDownloads.Any<FileDownload>());
+            this.AllDownloads.CollectionChanged += (sender, arg) => this.IsDownloadListEmpty = !this.AllDownloads.Any<FileDownload>();
             // Only the new-download subscription is kept; the other three subscriptions are not
             // stored anywhere.
             this.newSub = Hub.listenOnDispatcher<INewDownload>(new Action<INewDownload>(this.OnNewDownload));
@@ -46,16 +46,16 @@ namespace Renranex.Downloads
             // when both the start and stop conditions hold.
             this.downloadScheduler = new DispatcherTimer() { IsEnabled = true };
             this.downloadScheduler.Interval = TimeSpan.FromMinutes(1.0);
-            this.downloadScheduler.Tick += (EventHandler)((snder, arg) =>
+            this.downloadScheduler.Tick += (sender, arg) =>
             {
                 foreach (FileDownload allDownload in this.AllDownloads)
                 {
                     if (allDownload.IsOverDownloadStartTime)
-                        ((ICommand)allDownload.ResumeDownloadCommand).Execute((object)null);
+                        ((ICommand)allDownload.ResumeDownloadCommand).Execute(null);
                     else if (allDownload.IsOverDownloadStopTime)
-                        ((ICommand)allDownload.StopDownloadCommand).Execute((object)null);
+                        ((ICommand)allDownload.StopDownloadCommand).Execute(null);
                 }
-            });
+            };
         }
 
         public ObservableCollection<FileDownload> AllDownloads { get; private set; }
@@ -80,14 +80,14 @@ namespace Renranex.Downloads
             DownloadInfo[] allDownloads = DownloadInfoModule.getDownloads();
             foreach (DownloadInfo downloadInfo in allDownloads)
             {
-                IDownloadInfo info = (IDownloadInfo)downloadInfo;
+                IDownloadInfo info = downloadInfo;
                 BitmapSource icon = FileContent.getIcon(Path.GetFileName(info.TargetFile));
                 INewDownload file = HubMessages.createNewDownload(info, icon, CancellationToken.None);
                 this.OnNewDownload(file);
             }
             // Passes the file names of every saved download so that files not among them can be
             // cleaned up.
-            Download.cleanupExtraFiles(((IEnumerable<DownloadInfo>)allDownloads).Select<DownloadInfo, string>((Func<DownloadInfo, string>)(d => Path.GetFileName(((IDownloadInfo)d).TargetFile))).ToArray<string>());
+            Download.cleanupExtraFiles(allDownloads.Select<DownloadInfo, string>(d => Path.GetFileName(d.TargetFile)).ToArray<string>());
         }
 
         private async void OnCancelAllDownloads(CancelAllDownloadMsg obj)
@@ -99,7 +99,7 @@ namespace Renranex.Downloads
                 await Task.Delay(500);
 
                 if (download.DownloadStatus == Renranex.IO.DownloadStatus.InProgress)
-                    ((ICommand)download.StopDownloadCommand).Execute((object)null);
+                    ((ICommand)download.StopDownloadCommand).Execute(null);
             }
         }
 
@@ -107,9 +107,9 @@ namespace Renranex.Downloads
         {
             // ToList copies the matches first, because removing while enumerating the live
             // collection would throw.
-            foreach (FileDownload allDownload in this.AllDownloads.Where<FileDownload>((Func<FileDownload, bool>)(f => f.IsDownloaded)).ToList<FileDownload>())
+            foreach (FileDownload allDownload in this.AllDownloads.Where<FileDownload>(f => f.IsDownloaded).ToList<FileDownload>())
             {
-                DownloadInfoModule.deleteFromDb((IDownloadInfo)allDownload);
+                DownloadInfoModule.deleteFromDb(allDownload);
                 this.AllDownloads.Remove(allDownload);
             }
         }
@@ -124,7 +124,7 @@ namespace Renranex.Downloads
                 return;
 
             DownloadInfoModule.saveToDb(msg.DownloadInfo);
-            FileDownload download = new FileDownload(msg, (Action<FileDownload>)(d => this.AllDownloads.Remove(d)));
+            FileDownload download = new FileDownload(msg, d => this.AllDownloads.Remove(d));
             // Newest first: inserted at index 0.
             this.AllDownloads.Insert(0, download);
             if (!License.get().IsLite)
@@ -132,14 +132,14 @@ namespace Renranex.Downloads
 
             // In lite mode, if 3 or more downloads are transferring, the new download is stopped
             // after 30 s; the timer stops itself after one tick.
-            if (this.AllDownloads.Count<FileDownload>((Func<FileDownload, bool>)(d => d.DownloadStatus == Renranex.IO.DownloadStatus.InProgress)) >= 3)
+            if (this.AllDownloads.Count<FileDownload>(d => d.DownloadStatus == Renranex.IO.DownloadStatus.InProgress) >= 3)
             {
                 DispatcherTimer t = new DispatcherTimer() { IsEnabled = true, Interval = TimeSpan.FromSeconds(30.0) };
-                t.Tick += (EventHandler)((sender, arg) => {
+                t.Tick += (sender, arg) => {
                     t.Stop();
                     Log.warn("Only 2 parallel downloads are not allowed in LITE mode");
-                    ((ICommand)download.StopDownloadCommand).Execute((object)null);
-                });
+                    ((ICommand)download.StopDownloadCommand).Execute(null);
+                };
             }
         }
 
@@ -152,7 +152,7 @@ namespace Renranex.Downloads
                 await Task.Delay(500);
 
                 if (download.DownloadStatus == Renranex.IO.DownloadStatus.Interrupted || download.DownloadStatus == Renranex.IO.DownloadStatus.ManuallyStopped)
-                    ((ICommand)download.ResumeDownloadCommand).Execute((object)null);
+                    ((ICommand)download.ResumeDownloadCommand).Execute(null);
             }
         }
     }

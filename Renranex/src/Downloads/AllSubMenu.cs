@@ -17,7 +17,7 @@ namespace Renranex.Downloads
             this.Display.Icon = Menu.GetIconFor(MenuType.DownloadActive);
             this.Text = "all";
             this.view = new AllView();
-            Menu.ConfigureAsSubmenu((Menu)this);
+            Menu.ConfigureAsSubmenu(this);
             ((AllDownloadsViewModel)this.view.DataContext).AllDownloads.CollectionChanged += new NotifyCollectionChangedEventHandler(this.AllDownloads_CollectionChanged);
         }
 
@@ -36,7 +36,7 @@ namespace Renranex.Downloads
             {
                 // True only if at least one download is in InProgress state; queued or stopped
                 // downloads do not count.
-                return ((AllDownloadsViewModel)this.view.DataContext).AllDownloads.Any<FileDownload>((Func<FileDownload, bool>)(f => f.DownloadStatus == Renranex.IO.DownloadStatus.InProgress));
+                return ((AllDownloadsViewModel)this.view.DataContext).AllDownloads.Any<FileDownload>(f => f.DownloadStatus == Renranex.IO.DownloadStatus.InProgress);
             }
         }
 
@@ -44,7 +44,7 @@ namespace Renranex.Downloads
         {
             get
             {
-                return (UserControl)this.view;
+                return this.view;
             }
         }
     }

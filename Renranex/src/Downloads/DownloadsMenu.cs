@@ -26,7 +26,7 @@ namespace Renranex.Downloads
             {
                 // Setting the default also sets the sub-item's parent; a null value throws here.
                 this.defaultSubItem = value;
-                value.ParentMenu = (Menu)this;
+                value.ParentMenu = this;
             }
         }
 
@@ -45,7 +45,7 @@ namespace Renranex.Downloads
             get
             {
                 if (this.defaultSubItem == null)
-                    return (UserControl)null;
+                    return null;
                 return this.defaultSubItem.View;
             }
         }

@@ -18,15 +18,13 @@ namespace Renranex.Favorites
 
         public FavoriteSiteSubMenu(string url, Action<SubMenu> removeFromList)
         {
-            // The cast succeeds only if the delegate passed in was itself created as
-            // Action<FavoriteSiteSubMenu> (delegate contravariance); a plain Action<SubMenu> makes
-            // this throw InvalidCastException.
-            this.removeFromList = (Action<FavoriteSiteSubMenu>)removeFromList;
+            // Delegate contravariance: an Action<SubMenu> serves as an Action<FavoriteSiteSubMenu>.
+            this.removeFromList = removeFromList;
             this.url = url;
             this.Display.Icon = Menu.GetIconFor(MenuType.FavoriteSubItem);
             this.Display.IconColor = "Orange";
-            this.view = (SiteTreeView)null;
-            Menu.ConfigureAsSubmenu((Menu)this);
+            this.view = null;
+            Menu.ConfigureAsSubmenu(this);
             this.removeFavoriteCommand = new RelayCommand(new Action(this.OnRemoveFavorite));
         }
 
@@ -39,7 +37,7 @@ namespace Renranex.Favorites
             // Load runs on every GetView call, so the tree is refreshed each time the item is
             // shown, not just when it is created.
             this.view.Load();
-            return (UserControl)this.view;
+            return this.view;
         }
 
         private void OnRemoveFavorite()
@@ -53,14 +51,14 @@ namespace Renranex.Favorites
             // from showing a view for a deleted favourite.
             if (((FavoritesMenu)this.ParentMenu).DefaultSubItem == this)
                 ((FavoritesMenu)this.ParentMenu).DefaultSubItem = null;
-            this.removeFromList((FavoriteSiteSubMenu)this);
+            this.removeFromList(this);
         }
 
         public override UserControl View
         {
             get
             {
-                return (UserControl)this.view;
+                return this.view;
             }
         }
 

@@ -17,7 +17,7 @@ namespace Renranex.Favorites
         {
             this.Display.Icon = Menu.GetIconFor(MenuType.FavoriteHeader);
             this.Text = "favorites";
-            this.defaultSubItem = (FavoriteSiteSubMenu)null;
+            this.defaultSubItem = null;
         }
 
         public FavoriteSiteSubMenu DefaultSubItem
@@ -41,7 +41,7 @@ namespace Renranex.Favorites
             get
             {
                 if (this.defaultSubItem == null)
-                    return (UserControl)null;
+                    return null;
                 return this.defaultSubItem.View;
             }
         }
@@ -60,7 +60,7 @@ namespace Renranex.Favorites
                 Uri = targetUri,
                 ToolTip = targetUri.AbsoluteUri,
                 CanRemove = true,
-                ParentMenu = (Menu)this
+                ParentMenu = this
             };
             if (this.defaultSubItem == null)
                 this.defaultSubItem = favoriteSiteSubMenu;

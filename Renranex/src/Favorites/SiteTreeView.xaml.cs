@@ -12,9 +12,9 @@ namespace Renranex.Favorites
             this.InitializeComponent();
             // Each view owns a view model bound to one url; Load casts DataContext back, so
             // DataContext must not be replaced.
-            this.DataContext = (object)new SiteTreeViewModel(url);
+            this.DataContext = new SiteTreeViewModel(url);
             // Loads again on every Loaded event, on top of any explicit Load call.
-            this.Loaded += (RoutedEventHandler)((sender, arg) => this.Load());
+            this.Loaded += (sender, arg) => this.Load();
         }
 
         public void Load()

@@ -15,9 +15,9 @@ namespace Renranex.Finder
         /// DisplayUrl is the address shown to the user; Url drives navigation. Both default to an
         /// empty string.
         /// </summary>
-        public static readonly DependencyProperty DisplayUrlProperty = DependencyProperty.Register(nameof(DisplayUrl), typeof(string), typeof(Browser), new PropertyMetadata((object)"", new PropertyChangedCallback(Browser.OnDisplayUrlChanged)));
-        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register(nameof(Url), typeof(string), typeof(Browser), new PropertyMetadata((object)"", new PropertyChangedCallback(Browser.OnUrlChanged)));
-        public static readonly DependencyProperty CrawlCommandProperty = DependencyProperty.Register(nameof(CrawlCommand), typeof(RelayCommand), typeof(Browser), new PropertyMetadata((object)null, new PropertyChangedCallback(Browser.OnCrawlCommandChanged)));
+        public static readonly DependencyProperty DisplayUrlProperty = DependencyProperty.Register(nameof(DisplayUrl), typeof(string), typeof(Browser), new PropertyMetadata("", new PropertyChangedCallback(Browser.OnDisplayUrlChanged)));
+        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register(nameof(Url), typeof(string), typeof(Browser), new PropertyMetadata("", new PropertyChangedCallback(Browser.OnUrlChanged)));
+        public static readonly DependencyProperty CrawlCommandProperty = DependencyProperty.Register(nameof(CrawlCommand), typeof(RelayCommand), typeof(Browser), new PropertyMetadata(null, new PropertyChangedCallback(Browser.OnCrawlCommandChanged)));
       
         private static void OnCrawlCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -109,7 +109,7 @@ namespace Renranex.Finder
             }
             set
             {
-                this.SetValue(Browser.DisplayUrlProperty, (object)value);
+                this.SetValue(Browser.DisplayUrlProperty, value);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Renranex.Finder
             }
             set
             {
-                this.SetValue(Browser.CrawlCommandProperty, (object)value);
+                this.SetValue(Browser.CrawlCommandProperty, value);
             }
         }
         private static void OnDisplayUrlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -138,7 +138,7 @@ namespace Renranex.Finder
             }
             set
             {
-                this.SetValue(Browser.UrlProperty, (object)value);
+                this.SetValue(Browser.UrlProperty, value);
             }
         }
 

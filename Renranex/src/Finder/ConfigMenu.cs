@@ -24,7 +24,7 @@ namespace Renranex.Finder
         {
             get
             {
-                return (UserControl)this.view;
+                return this.view;
             }
         }
     }

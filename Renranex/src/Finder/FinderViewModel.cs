@@ -18,7 +18,7 @@ namespace Renranex.Finder
         /// <summary>
         /// Search hosts. One is picked at random on every search.
         /// </summary>
-        private static string[] SubDomains =  {
+        private static string[] subDomains =  {
             "www.google.com.sg", "www.google.com.ph", "www.google.com.my",
             "www.google.com.mx", "www.google.co.ve", "www.google.com.ar",
             "www.google.rs", "www.google.com.vn", "www.google.co.uk",
@@ -27,7 +27,7 @@ namespace Renranex.Finder
             "www.google.nl", "www.google.hu", "www.google.ca",
         };
 
-        public static string[] SubDomains1 { get { return SubDomains; } }
+        public static string[] SubDomains { get { return subDomains; } }
 
         private string currentBrowserUrl;
 
@@ -148,8 +148,8 @@ namespace Renranex.Finder
         private void OnSearchCommand()
         {
 
-            var subDomainIdx = (new Random()).Next(SubDomains.Length);
-            var url = string.Format($"https://{SubDomains[subDomainIdx]}/search?q=");
+            var subDomainIdx = (new Random()).Next(subDomains.Length);
+            var url = string.Format($"https://{subDomains[subDomainIdx]}/search?q=");
             url += HttpUtility.UrlEncode(SelectedFileType.GetQuery(SearchText));
             SearchUrl = url;
 

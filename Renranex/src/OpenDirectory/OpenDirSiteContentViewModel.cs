@@ -71,10 +71,10 @@ namespace Renranex.OpenDirectory
             DownloadLinks = new OpenDirCollection(root, new ObservableCollection<ILink>(),
                 this.GetSelectedFilters, this.OnFileFound);
             // The instructions stay visible only while nothing has been found.
-            DownloadLinks.CollectionChanged += (a, s) =>
+            DownloadLinks.CollectionChanged += (sender, e) =>
            {
                 // the instruction how to use renranex is shown until at least one item is found
-                this.IsShowingInstruction = (a as OpenDirCollection).Count == 0;
+                this.IsShowingInstruction = (sender as OpenDirCollection).Count == 0;
            };
 
             // cancel all future downloads
