@@ -40,7 +40,7 @@ namespace Renranex.Tests
         {
             var cts = new CancellationTokenSource();
             var link = Anchor.toLink(url, Path.GetFileName(url), cts, cts.Token);
-            var head = ParallelDownload.validateHttpHeadIdForFile(await Html.sendHttpHeadAsync(url, cts.Token), url);
+            var head = ParallelDownload.validateHttpHeadIsForFile(await Html.sendHttpHeadAsync(url, cts.Token), url);
             Assert.True(head.IsValid, head.Error);
             ParallelDownload.setupDownload(Path.Combine(userFolder, head.FileName), link.Download, head.FileName);
             var targetFile = link.Download.TargetFile;

@@ -114,8 +114,8 @@ public static class Db
                 Console.WriteLine("Building DbDownload...");
 
                 buildingDwnCollection = true;
-                var definition = savedDwnCollection.EnsureIndex(x => x.targetFile);
-                definition = savedDwnCollection.EnsureIndex(x => x.url);
+                savedDwnCollection.EnsureIndex(x => x.targetFile);
+                savedDwnCollection.EnsureIndex(x => x.url);
             }
         }
 
@@ -162,7 +162,7 @@ public static class Db
         config.maxItemsPerDownload = cfg.maxItemsPerDownload;
         config.homeUrl             = cfg.homeUrl;
 
-        var result = savedCfgCollection.Update(config);
+        savedCfgCollection.Update(config);
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace Renranex.Lib
             ILink link = new Link(url, Path.GetFileName(partFile), true, "");
             link.CancelSource = tokenSource;
             link.Download.CancelSource = tokenSource;
-            return Pass<ILink>.NewPass(link);
+            return Pass<ILink>.NewSuccess(link);
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace Renranex.Lib
                 ILink link = new Link(uri.AbsoluteUri, name, isFile, isFile ? "http/file" : "http/folder");
                 link.CancelSource = req.TokenSource;
                 FSharpFunc<string, Unit> onFileFound = isFile ? new Ftp.FileFoundHandler(req) : new Ftp.NoOpFileHandler();
-                CrawlResult.tryAddLink(validLinks, target, Pass<ILink>.NewPass(link), onFileFound);
+                CrawlResult.tryAddLink(validLinks, target, Pass<ILink>.NewSuccess(link), onFileFound);
             }
             return validLinks;
         }

@@ -94,7 +94,7 @@ namespace Renranex.Lib
 							targetFile.CancelSource = req.TokenSource;
 							// Only files get FileFoundHandler, so the file-found callback fires
 							// for files and never for directories.
-							CrawlResult.tryAddLink(validLinks, req.TargetCollection, Pass<ILink>.NewPass(targetFile), new FileFoundHandler(req));
+							CrawlResult.tryAddLink(validLinks, req.TargetCollection, Pass<ILink>.NewSuccess(targetFile), new FileFoundHandler(req));
 							return DefaultAsyncBuilder.Zero();
 						}
 						return DefaultAsyncBuilder.Zero();
@@ -107,7 +107,7 @@ namespace Renranex.Lib
 						{
 							ILink directory = new Link(url, item.Name, false, "ftp/file");
 							directory.CancelSource = req.TokenSource;
-							CrawlResult.tryAddLink(validLinks, req.TargetCollection, Pass<ILink>.NewPass(directory), new NoOpFileHandler());
+							CrawlResult.tryAddLink(validLinks, req.TargetCollection, Pass<ILink>.NewSuccess(directory), new NoOpFileHandler());
 							return DefaultAsyncBuilder.Zero();
 						}
 						return DefaultAsyncBuilder.Zero();

@@ -34,7 +34,7 @@ namespace Renranex.Lib
                 builder.Bind(FSharpAsync.AwaitTask(client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, token)), Fun((HttpResponseMessage resp) =>
                 {
                   if (resp.IsSuccessStatusCode)
-                    return builder.Return(Pass<HttpResponseMessage>.NewPass(resp));
+                    return builder.Return(Pass<HttpResponseMessage>.NewSuccess(resp));
                   int status = (int)resp.StatusCode;
                   return builder.Return(Pass<HttpResponseMessage>.NewFail("HTTP HEAD Response : " + status.ToString() + " " + resp.StatusCode.ToString()));
                 }))));
@@ -71,7 +71,7 @@ namespace Renranex.Lib
                 builder.Bind(FSharpAsync.AwaitTask(client.SendAsync(req, option)), Fun((HttpResponseMessage resp) =>
                 {
                   if (resp.IsSuccessStatusCode)
-                    return builder.Return(Pass<HttpResponseMessage>.NewPass(resp));
+                    return builder.Return(Pass<HttpResponseMessage>.NewSuccess(resp));
                   int status = (int)resp.StatusCode;
                   return builder.Return(Pass<HttpResponseMessage>.NewFail("HTTP Response : " + status.ToString() + " " + resp.StatusCode.ToString()));
                 }))));

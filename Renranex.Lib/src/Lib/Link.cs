@@ -11,7 +11,7 @@ namespace Renranex.Lib
     [Serializable]
     public class Link : ILink
     {
-        internal string uri;
+        internal string url;
         internal bool isFile;
         internal ILink parent;
         internal bool isCrawlInProgress;
@@ -29,7 +29,7 @@ namespace Renranex.Lib
         /// </summary>
         public Link(string url, string name, bool isFile, string contentType)
         {
-            this.uri = url;
+            this.url = url;
             this.name = name;
             this.path = name;
             this.isFile = isFile;
@@ -78,8 +78,8 @@ namespace Renranex.Lib
 
         public override string Url
         {
-            get { return uri; }
-            set { RaiseAndSet(ref uri, value, "Url"); }
+            get { return url; }
+            set { RaiseAndSet(ref url, value, "Url"); }
         }
 
         public override bool IsFile

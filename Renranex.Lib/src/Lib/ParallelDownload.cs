@@ -208,7 +208,7 @@ namespace Renranex.Lib
             }
         }
 
-        internal static IHttpHead validateHttpHeadIdForFile(IHttpHead origHead, string url)
+        internal static IHttpHead validateHttpHeadIsForFile(IHttpHead origHead, string url)
         {
             if (origHead.IsValid)
             {
@@ -236,7 +236,7 @@ namespace Renranex.Lib
                 Log.info("Downloading " + link.Url);
                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<IHttpHead, string>(FSharpAsync.AwaitTask<IHttpHead>(Renranex.Lib.Html.sendHttpHeadAsync(link.Url, token)), FSharpFunc<IHttpHead, FSharpAsync<string>>.FromConverter(origHead =>
                 {
-                    var head = validateHttpHeadIdForFile(origHead, link.Url);
+                    var head = validateHttpHeadIsForFile(origHead, link.Url);
 
                     if (head.IsValid)
                     {

@@ -19,16 +19,16 @@ namespace Renranex.Lib
         {
         }
 
-        /// <summary>Creates a new instance of the Pass case.</summary>
-        public static Pass<T> NewPass(T item)
+        /// <summary>Creates a new instance of the Success case.</summary>
+        public static Pass<T> NewSuccess(T item)
         {
             return new Success(item);
         }
 
-        /// <summary>Tests if this is an instance of the Pass case.</summary>
+        /// <summary>Tests if this is an instance of the Success case.</summary>
         [DebuggerNonUserCode]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public bool IsPass
+        public bool IsSuccess
         {
             [DebuggerNonUserCode]
             get { return this is Success; }
@@ -94,11 +94,11 @@ namespace Renranex.Lib
             if (thisTag != thatTag)
                 return thisTag - thatTag;
 
-            Success thisPass = this as Success;
-            if (thisPass != null)
+            Success thisSuccess = this as Success;
+            if (thisSuccess != null)
             {
-                Success thatPass = (Success)that;
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<T>(comp, thisPass.item, thatPass.item);
+                Success thatSuccess = (Success)that;
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<T>(comp, thisSuccess.item, thatSuccess.item);
             }
 
             Fail thisFail = (Fail)this;
@@ -109,12 +109,12 @@ namespace Renranex.Lib
 
         public int GetHashCode(IEqualityComparer comp)
         {
-            Success pass = this as Success;
-            if (pass != null)
+            Success success = this as Success;
+            if (success != null)
             {
                 // Success hashes its item with comp, so the hash agrees with Equals under the same
                 // comparer.
-                return -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<T>(comp, pass.item);
+                return -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<T>(comp, success.item);
             }
 
             Fail fail = (Fail)this;
@@ -137,11 +137,11 @@ namespace Renranex.Lib
             if (Tag != that.Tag)
                 return false;
 
-            Success thisPass = this as Success;
-            if (thisPass != null)
+            Success thisSuccess = this as Success;
+            if (thisSuccess != null)
             {
-                Success thatPass = (Success)that;
-                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<T>(comp, thisPass.item, thatPass.item);
+                Success thatSuccess = (Success)that;
+                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<T>(comp, thisSuccess.item, thatSuccess.item);
             }
 
             Fail thisFail = (Fail)this;
@@ -158,13 +158,13 @@ namespace Renranex.Lib
             if (Tag != obj.Tag)
                 return false;
 
-            Success thisPass = this as Success;
-            if (thisPass != null)
+            Success thisSuccess = this as Success;
+            if (thisSuccess != null)
             {
-                Success thatPass = (Success)obj;
+                Success thatSuccess = (Success)obj;
                 // ER equality treats NaN as equal to itself, so a Success holding NaN equals
                 // itself and still works as a dictionary key.
-                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<T>(thisPass.item, thatPass.item);
+                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<T>(thisSuccess.item, thatSuccess.item);
             }
 
             Fail thisFail = (Fail)this;
@@ -198,7 +198,7 @@ namespace Renranex.Lib
                 this.item = item;
             }
 
-            /// <summary>Gets the data contained in an instance of the Pass case.</summary>
+            /// <summary>Gets the data contained in an instance of the Success case.</summary>
             [DebuggerNonUserCode]
             public T Item
             {

@@ -176,12 +176,12 @@ namespace Renranex.Lib
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public Post current;
 
-            public PostSequence(IEnumerable<Post> posts, Post p, IEnumerator<Post> @enum, int pc, Post current)
+            public PostSequence(IEnumerable<Post> posts, Post postItem, IEnumerator<Post> @enum, int state, Post current)
             {
                 this.posts = posts;
-                this.PostItem = p;
+                this.PostItem = postItem;
                 this.@enum = @enum;
-                this.State = pc;
+                this.State = state;
                 this.current = current;
             }
 
